@@ -87,9 +87,9 @@ public class AlertPopUpController : MonoBehaviour
         });
     }
 
-    public static AlertPopUpController Create()
+    public static AlertPopUpController Create(string prefabName = "AlertPopUp")
     {
-        RectTransform rectTransform = Resources.Load<RectTransform>("AlertPopUp");
+        RectTransform rectTransform = Resources.Load<RectTransform>(prefabName);
         if (rectTransform != null)
         {
             RectTransform _t =

@@ -259,7 +259,7 @@ public class HomePageManager : GamePageManager {
     }
 
     public void OnClickReset () {
-        var confirm = ConfirmPopUpController.CreateAlert ();
+        var confirm = AlertPopUpController.Create ();
         confirm.txtInfo.fontSize += 5;
         confirm.Show ("Reset all progress?", (obj) => {
             if (obj) {
@@ -281,8 +281,8 @@ public class HomePageManager : GamePageManager {
     void Update () {
         if (Loading.current == null) {
             if (Input.GetKeyDown (KeyCode.Escape)) {
-                if (ConfirmPopUpController.instance == null) {
-                    var confirm = ConfirmPopUpController.CreateAlert ();
+                if (AlertPopUpController.instance == null) {
+                    var confirm = AlertPopUpController.Create ();
                     confirm.Show ("Are you sure you want to quit this game?", (bool result) => {
                         if (result) {
                             PluginManager.Instance.QuitGame ();

@@ -8,6 +8,7 @@ public class MapPageManager : GamePageManager
     [Space]
     public MapPageViewController viewController;
     public MapUIController uiController;
+    public ParticleSystem togetherParticle;
 
     private void Awake()
     {

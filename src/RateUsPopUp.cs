@@ -32,7 +32,7 @@ public class RateUsPopUp : BasePopUp
     {
         onCloseEvent.AddListener(() =>
         {
-            var popUp = ConfirmPopUpController.Show<ConfirmPopUpController>("ReteUsSecondPopUp");
+            var popUp = AlertPopUpController.Create("ReteUsSecondPopUp");
             popUp.Show("Your suggestion and comments will be taken into consideration for our next app.", (obj) =>
             {
                 if (obj)

@@ -1,0 +1,51 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+// A lockable tool: its click offers the unlock while it is locked (full version, all levels or a 24 h video).
+public class BaseTool : MonoBehaviour, IPointerClickHandler
+{
+    public enum LockType
+    {
+        None,
+        Video,
+        IAP
+    }
+
+    public string id;
+    public LockType lockType = LockType.None;
+    public IapPopUp.IapShopType iapShopType = IapPopUp.IapShopType.Full_Level;
+    public GameObject lockIcon;
+
+    public bool IsLocked { get; private set; }
+
+    protected virtual void Start()
+    {
+        SetLocked(lockType != LockType.None && !UnlockManager.instance.GetToolUnlockStatus(this));
+    }
+
+    // save: keep a video unlock (24 h); the lock opens only when UnlockManager agrees
+    public void Unlock(bool save)
+    {
+        if (save)
+            UnlockManager.instance.SaveToolUnlock(this);
+        if (lockType == LockType.None || UnlockManager.instance.GetToolUnlockStatus(this))
+            SetLocked(false);
+    }
+
+    public virtual void OnPointerClick(PointerEventData eventData)
+    {
+        if (!IsLocked)
+            return;
+        AudioManager.Instance.PlaySoundEffect("UI/button_common");
+        IapPopUp popUp = IapPopUp.Open(iapShopType, lockType == LockType.Video ? id : null, () => Unlock(true));
+        if (popUp != null)
+            popUp.onCloseEvent.AddListener(() => { if (this != null) Unlock(false); });
+    }
+
+    private void SetLocked(bool locked)
+    {
+        IsLocked = locked;
+        if (lockIcon != null)
+            lockIcon.SetActive(locked);
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for DOTween Pro's DOTweenAnimation component: the animation set up in the editor is missing, so DOPlay gives a short scale pulse.
+using UnityEngine;
+
+namespace DG.Tweening
+{
+    public class DOTweenAnimation : MonoBehaviour
+    {
+        public float duration = 0.3f;
+        public float scale = 1.1f;
+
+        public void DOPlay()
+        {
+            transform.DOKill(true);
+            transform.DOScale(transform.localScale * scale, duration).SetLoops(2, LoopType.Yoyo);
+        }
+    }
+}
