@@ -41,7 +41,7 @@ namespace UnityEngine
 
     // Deep copy for Instantiate. Stand-in types copy every field; game types copy what Unity serializes
     // (public or [SerializeField] fields of serializable types). Object references into the copied hierarchy
-    // (and delegates bound to them) point at the copies; delegates bound to anything else but Objects are dropped.
+    // (and delegates bound to them or lambdas capturing them) point at the copies; other delegates are dropped.
     static class Cloner
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -182,8 +182,22 @@ namespace UnityEngine
                 if (x.Target == null) r = Delegate.Combine(r, x);
                 else if (x.Target is Object o)
                     r = Delegate.Combine(r, Delegate.CreateDelegate(d.GetType(), map.TryGetValue(o, out var m) ? m : o, x.Method));
+                else if (IsLambda(x.Target)) r = Delegate.Combine(r, Delegate.CreateDelegate(d.GetType(), CloneLambda(x.Target, map), x.Method));
             }
             return r;
+        }
+
+        // A lambda's captured variables (an inspector call with a static argument): copied, their Objects remapped.
+        static bool IsLambda(object v) => v.GetType().IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false);
+        static object CloneLambda(object v, Dictionary<object, object> map)
+        {
+            if (v == null) return null;
+            if (map.TryGetValue(v, out var m)) return m;
+            if (!IsLambda(v)) return v;
+            var copy = s_memberwise.Invoke(v, null);
+            map[v] = copy;
+            foreach (var f in v.GetType().GetFields(Fields)) f.SetValue(copy, CloneLambda(f.GetValue(v), map));
+            return copy;
         }
     }
 }
