@@ -8,6 +8,9 @@ public class BlockLayer : MonoBehaviour
     static BlockLayer m_layer;
     static int m_count;
 
+    // true while the overlay is up: world input (SpriteLayerInputManager) is blocked too
+    public static bool isShown { get { return m_layer != null; } }
+
     public static void Show(string prefabName)
     {
         // overlay gone (destroyed, or its scene unloaded): start counting again

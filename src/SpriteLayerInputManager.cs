@@ -15,7 +15,7 @@ public class SpriteLayerInputManager : MonoBehaviour
 
     void Update()
     {
-        if (!Input.GetMouseButtonDown(0) || Camera.main == null) return;
+        if (!Input.GetMouseButtonDown(0) || Camera.main == null || BlockLayer.isShown) return;
 
         Vector3 world = Camera.main.ScreenToWorldPoint(Input.mousePosition);
         var point = new Vector2(world.x, world.y);
