@@ -24,9 +24,6 @@ public class AudioManager : MonoBehaviour
     private float m_bgMusicVolume = 1f;
     private readonly Dictionary<string, AudioSource> m_music = new Dictionary<string, AudioSource>();
     private readonly Dictionary<AudioSource, string> m_effects = new Dictionary<AudioSource, string>();
-    private readonly List<Pending> m_pending = new List<Pending>();
-
-    class Pending { public string path; public Coroutine routine; }
 
     public float bgMusicVolume
     {
@@ -90,17 +87,11 @@ public class AudioManager : MonoBehaviour
     {
         foreach (var pair in m_effects)
             if (pair.Value == path) pair.Key.Stop();
-        foreach (var pending in m_pending.FindAll(p => p.path == path))
-        {
-            StopCoroutine(pending.routine);
-            m_pending.Remove(pending);
-        }
     }
 
     public void StopAll()
     {
         StopAllCoroutines();
-        m_pending.Clear();
         StopBgMusic();
         foreach (var src in m_effects.Keys) src.Stop();
     }
@@ -109,9 +100,7 @@ public class AudioManager : MonoBehaviour
     {
         if (delay > 0f)
         {
-            var pending = new Pending { path = path };
-            m_pending.Add(pending);
-            pending.routine = StartCoroutine(DelayedEffect(pending, clip, volume, delay));
+            StartCoroutine(DelayedEffect(path, clip, volume, delay));
             return;
         }
         if (muted) return;
@@ -127,11 +116,10 @@ public class AudioManager : MonoBehaviour
         src.Play();
     }
 
-    IEnumerator DelayedEffect(Pending pending, AudioClip clip, float volume, float delay)
+    IEnumerator DelayedEffect(string path, AudioClip clip, float volume, float delay)
     {
         yield return new WaitForSeconds(delay);
-        m_pending.Remove(pending);
-        PlayEffect(pending.path, clip, volume, 0f);
+        PlayEffect(path, clip, volume, 0f);
     }
 
     AudioClip LoadClip(string path)

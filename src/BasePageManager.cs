@@ -51,13 +51,7 @@ public class BasePageManager : MonoBehaviour
         isPreLoaded = true;
     }
 
-    protected virtual void OnDestroy()
-    {
-        loadedTexture2D.Clear();
-        loadedSprite.Clear();
-    }
-
-    // loads one asset into the shared caches (asset.cache) or into the given dictionaries
+    // loads one asset into the shared caches (asset.cache) or into the given dictionaries (sprites unused for a Texture2D)
     public static IEnumerator LoadAsset(Asset asset, Dictionary<string, Texture2D> textures, Dictionary<string, Sprite> sprites)
     {
         if (asset == null || string.IsNullOrEmpty(asset.path)) yield break;

@@ -54,8 +54,10 @@ public class BasePopUp : MonoBehaviour
     {
         Messenger.AddListener("event_unlock_content", OnUnlockContents);
 
+        // popups keep textures only
         foreach (var asset in preLoadTextures)
-            yield return PreLoad(asset);
+            if (asset.type == BasePageManager.AssetType.Texture2D)
+                yield return BasePageManager.LoadAsset(asset, loadedTexture2D, null);
         if (m_closing)
             yield break;
 
@@ -82,26 +84,6 @@ public class BasePopUp : MonoBehaviour
 
         if (!m_closing)
             OnShow();
-    }
-
-    private IEnumerator PreLoad(BasePageManager.Asset asset)
-    {
-        if (asset == null || string.IsNullOrEmpty(asset.path) || asset.type != BasePageManager.AssetType.Texture2D)
-            yield break;
-        if (asset.folder == BasePageManager.AssetPath.Resources)
-        {
-            Texture2D tex = Resources.Load<Texture2D>(asset.path);
-            if (tex != null)
-                loadedTexture2D[asset.path] = tex;
-        }
-        else
-        {
-            yield return SpriteLoader.LoadTexture(SpriteLoader.ResourceType.StreamingAssets, asset.path, (Texture2D tex) =>
-            {
-                if (tex != null)
-                    loadedTexture2D[asset.path] = tex;
-            });
-        }
     }
 
     protected virtual void OnStart()

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 
 // A lockable tool: its click offers the unlock while it is locked (full version, all levels or a 24 h video).
+// ToolIconButton and SpriteTouchLock check, save and lock their own way.
 public class BaseTool : MonoBehaviour, IPointerClickHandler
 {
     public enum LockType
@@ -18,21 +19,36 @@ public class BaseTool : MonoBehaviour, IPointerClickHandler
 
     public bool IsLocked { get; private set; }
 
-    protected virtual void Start()
+    void Start()
     {
-        SetLocked(lockType != LockType.None && !UnlockManager.instance.GetToolUnlockStatus(this));
+        SetLocked(lockType != LockType.None && !IsUnlocked());
+    }
+
+    protected virtual bool IsUnlocked()
+    {
+        return UnlockManager.instance.GetToolUnlockStatus(this);
+    }
+
+    protected virtual void SaveUnlock()
+    {
+        UnlockManager.instance.SaveToolUnlock(this);
+    }
+
+    // what else the lock turns off
+    protected virtual void OnLocked(bool locked)
+    {
     }
 
     // save: keep a video unlock (24 h); the lock opens only when UnlockManager agrees
     public void Unlock(bool save)
     {
         if (save)
-            UnlockManager.instance.SaveToolUnlock(this);
-        if (lockType == LockType.None || UnlockManager.instance.GetToolUnlockStatus(this))
+            SaveUnlock();
+        if (lockType == LockType.None || IsUnlocked())
             SetLocked(false);
     }
 
-    public virtual void OnPointerClick(PointerEventData eventData)
+    public void OnPointerClick(PointerEventData eventData)
     {
         if (!IsLocked)
             return;
@@ -47,5 +63,6 @@ public class BaseTool : MonoBehaviour, IPointerClickHandler
         IsLocked = locked;
         if (lockIcon != null)
             lockIcon.SetActive(locked);
+        OnLocked(locked);
     }
 }

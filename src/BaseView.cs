@@ -1,16 +1,10 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 
-// Base of a page's game view: preloads its own assets when asked (StartPreLoad), then raises OnPreloaded
+// Base of a page's game view: StartPreLoad lets the view start, then raises OnPreloaded
 public class BaseView : MonoBehaviour
 {
-    public BasePageManager.Asset[] preLoadTextures = new BasePageManager.Asset[0];
-
-    protected Dictionary<string, Texture2D> loadedTexture2D = new Dictionary<string, Texture2D>();
-    protected Dictionary<string, Sprite> loadedSprite = new Dictionary<string, Sprite>();
-
     public bool isPreLoaded { get; private set; }
 
     public event Action OnPreloaded;
@@ -24,11 +18,6 @@ public class BaseView : MonoBehaviour
     {
         // let the view's own Start run first
         yield return null;
-        if (preLoadTextures != null)
-        {
-            foreach (var asset in preLoadTextures)
-                yield return BasePageManager.LoadAsset(asset, loadedTexture2D, loadedSprite);
-        }
         PreLoadComplete();
     }
 

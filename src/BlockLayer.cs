@@ -1,11 +1,10 @@
-using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
 // Full-screen transparent overlay that blocks input; Show/Remove are counted
-public class BlockLayer : MonoBehaviour
+public static class BlockLayer
 {
-    static BlockLayer m_layer;
+    static GameObject m_layer;
     static int m_count;
 
     // true while the overlay is up: world input (SpriteLayerInputManager) is blocked too
@@ -23,39 +22,21 @@ public class BlockLayer : MonoBehaviour
         m_layer.transform.SetAsLastSibling();
     }
 
+    // callers remove at once (no delay or 0)
     public static void Remove(float delay = 0f)
     {
-        if (m_layer == null)
+        if (m_layer != null && --m_count == 0)
         {
-            m_count = 0;
-            return;
-        }
-        if (delay > 0f) m_layer.StartCoroutine(m_layer.RemoveLater(delay));
-        else Release();
-    }
-
-    static void Release()
-    {
-        if (m_count > 0) m_count--;
-        if (m_count == 0 && m_layer != null)
-        {
-            Destroy(m_layer.gameObject);
+            Object.Destroy(m_layer);
             m_layer = null;
         }
     }
 
-    IEnumerator RemoveLater(float delay)
+    static GameObject Create(string prefabName)
     {
-        yield return new WaitForSeconds(delay);
-        Release();
-    }
-
-    static BlockLayer Create(string prefabName)
-    {
-        var asset = Resources.Load<Object>(prefabName);
+        var prefab = Resources.Load<GameObject>(prefabName);
         GameObject go;
-        if (asset is GameObject) go = Instantiate((GameObject)asset);
-        else if (asset is Component) go = Instantiate(((Component)asset).gameObject);
+        if (prefab != null) go = Object.Instantiate(prefab);
         else
         {
             // no prefab: a transparent image that catches the raycasts
@@ -71,7 +52,6 @@ public class BlockLayer : MonoBehaviour
             rt.offsetMax = Vector2.zero;
         }
         go.transform.localScale = Vector3.one;
-        var layer = go.GetComponent<BlockLayer>();
-        return layer != null ? layer : go.AddComponent<BlockLayer>();
+        return go;
     }
 }

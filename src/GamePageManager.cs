@@ -10,15 +10,10 @@ public class GamePageManager : BasePageManager
     public ParticleSystem quanpingParticle;
     public ParticleSystem quanpingsmallParticle;
 
-    [Space]
-    // praise voices, one picked at random
-    public string[] praiseSounds = { "Vo/good_choice" };
-    public float praiseInterval = 4f;
-
     private float m_lastPraiseTime = -100f;
     private bool m_loadingRemoved;
 
-    protected virtual void OnEnable()
+    private void OnEnable()
     {
         gamePageInstance = this;
     }
@@ -63,12 +58,11 @@ public class GamePageManager : BasePageManager
     {
     }
 
-    protected override void OnDestroy()
+    protected virtual void OnDestroy()
     {
         Messenger.RemoveListener("event_unlock_content", OnUnlockContents);
         Messenger.RemoveListener("event_unlock_level", OnUnlockLevels);
         if (gamePageInstance == this) gamePageInstance = null;
-        base.OnDestroy();
     }
 
     protected void ShowSceneLock(string unlockId, Action onUnlocked)
@@ -95,17 +89,16 @@ public class GamePageManager : BasePageManager
         controller.removed = onUnlocked;
     }
 
-    // praise, at most once every praiseInterval seconds
+    // praise voice, at most once every 4 s
     public void PlayRandomSound()
     {
-        if (Time.time - m_lastPraiseTime < praiseInterval) return;
+        if (Time.time - m_lastPraiseTime < 4f) return;
         PlayRandomSoundImmediately();
     }
 
     public void PlayRandomSoundImmediately()
     {
-        if (praiseSounds == null || praiseSounds.Length == 0) return;
         m_lastPraiseTime = Time.time;
-        AudioManager.Instance.PlaySoundEffect(praiseSounds[UnityEngine.Random.Range(0, praiseSounds.Length)]);
+        AudioManager.Instance.PlaySoundEffect("Vo/good_choice");
     }
 }

@@ -11,7 +11,7 @@ public class GameUIController : MonoBehaviour
     // the tool bar and the option bars; laid out where they show, hidden at start
     public RectTransform firstBar;
     public RectTransform[] secondBars;
-    public float hideOffset = 300f;
+    const float HideOffset = 300f;
 
     private float[] m_topY = new float[0];
     private float m_firstY;
@@ -34,7 +34,7 @@ public class GameUIController : MonoBehaviour
             for (int i = 0; i < topButtons.Length; i++)
             {
                 m_topY[i] = topButtons[i].anchoredPosition.y;
-                SetY(topButtons[i], m_topY[i] + hideOffset);
+                SetY(topButtons[i], m_topY[i] + HideOffset);
             }
         }
         if (firstBar != null)
@@ -103,7 +103,7 @@ public class GameUIController : MonoBehaviour
         bar.DOKill();
         if (!bar.gameObject.activeSelf)
         {
-            SetY(bar, y - hideOffset);
+            SetY(bar, y - HideOffset);
             bar.gameObject.SetActive(true);
         }
         bar.DOAnchorPosY(y, 0.5f).SetEase(Ease.OutBack);
@@ -113,7 +113,7 @@ public class GameUIController : MonoBehaviour
     {
         if (bar == null || !bar.gameObject.activeSelf) return;
         bar.DOKill();
-        bar.DOAnchorPosY(y - hideOffset, 0.3f).SetEase(Ease.InBack).OnComplete(() => bar.gameObject.SetActive(false));
+        bar.DOAnchorPosY(y - HideOffset, 0.3f).SetEase(Ease.InBack).OnComplete(() => bar.gameObject.SetActive(false));
     }
 
     private static void SetY(RectTransform t, float y)
@@ -182,14 +182,13 @@ public class GameUIController : MonoBehaviour
         }
     }
 
-    // level locks live on this canvas and on the level's "GameView"
+    // level locks (tools, sprites, icons) live on this canvas and on the level's "GameView"
     public void UnlockLevels()
     {
         GameObject view = GameObject.Find("GameView");
         foreach (Transform root in new[] { transform, view != null ? view.transform : null })
         {
             if (root == null) continue;
-            foreach (SpriteTouchLock sprite in root.GetComponentsInChildren<SpriteTouchLock>(true)) sprite.Unlock(false);
             foreach (BaseTool tool in root.GetComponentsInChildren<BaseTool>(true)) tool.Unlock(false);
         }
     }

@@ -26,24 +26,20 @@ public class LevelStoryBase : MonoBehaviour
     private bool m_dataRead;
     private bool m_finished;
 
+    // overridden by the stories
     protected virtual void Start()
     {
-        EnsureData();
     }
 
     public virtual void StartStory()
     {
-        EnsureData();
+        if (!m_dataRead)
+        {
+            m_dataRead = true;
+            ReadData();
+        }
         bottomText.OnNextClick -= Skip;
         bottomText.OnNextClick += Skip;
-    }
-
-    private void EnsureData()
-    {
-        if (m_dataRead)
-            return;
-        m_dataRead = true;
-        ReadData();
     }
 
     protected virtual void ReadData()
@@ -71,31 +67,16 @@ public class LevelStoryBase : MonoBehaviour
     }
 
     // plays the row's animation (the voice name) on the armature, then its voice and text
-    public void PlayStory(Bone2D.Armature armature, float delay = 0f, bool moveNext = true, Action animComplete = null)
+    public void PlayStory(Bone2D.Armature armature)
     {
-        armature.PlayAnimation(_datas[0].filePath.Substring(3), animComplete);
-        if (!moveNext)
-            return;
-
-        bool onRight = _direction[0] == DD.RIGHT;
+        armature.PlayAnimation(_datas[0].filePath.Substring(3));
         if (headIcons != null && headIcons.Length > 0)
         {
             Sprite head = headIcons[Mathf.Clamp((int)_datas[0].timeLine, 0, headIcons.Length - 1)];
             StartCoroutine(DelayCall(0.3f, () => { bottomText.headIcon.sprite = head; }));
         }
-        if (delay == 0f)
-        {
-            AudioHelper.Instance.PlaySoundEffectWithText(_datas[0].filePath, _datas[0].text, onRight);
-            MoveToNextAnim();
-        }
-        else
-        {
-            StartCoroutine(DelayCall(delay, () =>
-            {
-                AudioHelper.Instance.PlaySoundEffectWithText(_datas[0].filePath, _datas[0].text, onRight);
-                MoveToNextAnim();
-            }));
-        }
+        AudioHelper.Instance.PlaySoundEffectWithText(_datas[0].filePath, _datas[0].text, _direction[0] == DD.RIGHT);
+        MoveToNextAnim();
     }
 
     protected void MoveToNextAnim()

@@ -9,16 +9,15 @@ public class PizzaPopup : BasePopUp
     public DisplaySpriteFrames food;
     public GameObject doneButton;
 
-    private readonly List<int> m_toppings = new List<int>();
-    private readonly List<GameObject> m_layers = new List<GameObject>();
+    // the toppings' layers, in the order added
+    private readonly List<DisplaySpriteFrames> m_layers = new List<DisplaySpriteFrames>();
     private bool m_done;
 
     protected override void OnStart()
     {
         base.OnStart();
         food.gameObject.SetActive(false);
-        if (doneButton != null)
-            doneButton.SetActive(false);
+        doneButton.SetActive(false);
     }
 
     // topping button (inspector, the topping's frame index as argument)
@@ -26,34 +25,31 @@ public class PizzaPopup : BasePopUp
     {
         if (!enabled)
             return;
-        int i = m_toppings.IndexOf(frameIndex);
+        int i = m_layers.FindIndex(l => l.displayIndex == frameIndex);
         if (i >= 0)
         {
-            Destroy(m_layers[i]);
+            Destroy(m_layers[i].gameObject);
             m_layers.RemoveAt(i);
-            m_toppings.RemoveAt(i);
         }
         else
         {
-            GameObject layer = Instantiate(food.gameObject);
+            DisplaySpriteFrames layer = Instantiate(food);
             layer.transform.SetParent(food.transform.parent);
             layer.transform.localPosition = food.transform.localPosition;
             layer.transform.localScale = food.transform.localScale;
-            layer.GetComponent<DisplaySpriteFrames>().displayIndex = frameIndex;
-            layer.SetActive(true);
+            layer.displayIndex = frameIndex;
+            layer.gameObject.SetActive(true);
             m_layers.Add(layer);
-            m_toppings.Add(frameIndex);
             LevelPageManager.Instance.gameViewController.PlaySmallParticle(layer.transform.position);
             LevelPageManager.Instance.PlayRandomSound();
         }
-        if (doneButton != null)
-            doneButton.SetActive(m_toppings.Count > 0);
+        doneButton.SetActive(m_layers.Count > 0);
     }
 
     // Done button: at least one topping
     public void OnClickDone()
     {
-        if (!enabled || m_toppings.Count == 0)
+        if (!enabled || m_layers.Count == 0)
             return;
         m_done = true;
         Close();
@@ -63,7 +59,7 @@ public class PizzaPopup : BasePopUp
     {
         base.OnClose();
         if (m_done)
-            LevelPageManager.Instance.gameViewController.OnPizzaDone(new List<int>(m_toppings));
+            LevelPageManager.Instance.gameViewController.OnPizzaDone(m_layers.ConvertAll(l => l.displayIndex));
         else
             LevelPageManager.Instance.gameViewController.OnPizzaClose();
     }

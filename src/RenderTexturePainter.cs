@@ -4,8 +4,6 @@ using UnityEngine;
 public class RenderTexturePainter : MonoBehaviour
 {
     public Material canvasMat;
-    public int canvasWidth = 512;
-    public int canvasHeight = 512;
 
     public bool isInited { get; private set; }
     public bool isPainted { get; private set; }
@@ -19,7 +17,7 @@ public class RenderTexturePainter : MonoBehaviour
     {
         // an own copy, so the texture can be handed to another canvas and outlive this one
         canvasMat = canvasMat != null ? new Material(canvasMat) : new Material(Shader.Find("Sprites/Default"));
-        if (canvasMat.mainTexture == null) canvasMat.mainTexture = new Texture2D(canvasWidth, canvasHeight);
+        if (canvasMat.mainTexture == null) canvasMat.mainTexture = new Texture2D(512, 512);
         Renderer r = GetComponent<Renderer>();
         if (r != null) r.material = canvasMat;
         isInited = true;

@@ -19,8 +19,7 @@ public class SaladPopup : BasePopUp
         base.OnStart();
         foreach (var piece in bowlIngredients)
             piece.SetActive(false);
-        if (doneButton != null)
-            doneButton.SetActive(false);
+        doneButton.SetActive(false);
     }
 
     // ingredient button (inspector, the button itself as argument)
@@ -39,8 +38,7 @@ public class SaladPopup : BasePopUp
             return;
         }
         LevelPageManager.Instance.PlayRandomSoundImmediately();
-        if (doneButton != null)
-            doneButton.SetActive(true);
+        doneButton.SetActive(true);
     }
 
     // Done button: every ingredient is in

@@ -7,19 +7,13 @@ public class SpriteDrag : MonoBehaviour
 
     void OnMouseDown()
     {
-        m_offset = transform.position - MouseWorld();
+        m_offset = transform.position - UGUIDrag.PointerWorld(Input.mousePosition);
     }
 
     void OnMouseDrag()
     {
-        Vector3 p = MouseWorld() + m_offset;
+        Vector3 p = UGUIDrag.PointerWorld(Input.mousePosition) + m_offset;
         p.z = transform.position.z;
         transform.position = p;
-    }
-
-    private static Vector3 MouseWorld()
-    {
-        Camera cam = Camera.main;
-        return cam != null ? cam.ScreenToWorldPoint(Input.mousePosition) : Input.mousePosition;
     }
 }

@@ -49,9 +49,9 @@ public class UGUIDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
         return g != null && !g.raycastTarget;
     }
 
-    internal static Vector3 PointerWorld(PointerEventData e)
+    // a screen point in the world (through the main camera, if any)
+    internal static Vector3 PointerWorld(Vector3 p)
     {
-        Vector3 p = e.position;
         Camera cam = Camera.main;
         return cam != null ? cam.ScreenToWorldPoint(p) : p;
     }
@@ -79,7 +79,7 @@ public class UGUIDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
         if (!canDrag || Time.time < m_backUntil || IgnoresPointer(this) || (check != null && !check.touchEnable))
             return;
         Cache();
-        m_offset = transform.position - PointerWorld(eventData);
+        m_offset = transform.position - PointerWorld(eventData.position);
         m_dragging = true;
         if (DragStarted != null) DragStarted();
         CollisionTriggerTool ctt = GetComponent<CollisionTriggerTool>();
@@ -88,9 +88,8 @@ public class UGUIDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
 
     public void OnDrag(PointerEventData eventData)
     {
-        if (!canDrag) m_dragging = false;
         if (!m_dragging) return;
-        Vector3 p = PointerWorld(eventData) + m_offset;
+        Vector3 p = PointerWorld(eventData.position) + m_offset;
         p.z = transform.position.z;
         transform.position = p;
         if (OnDragAction != null) OnDragAction(this, eventData);

@@ -3,11 +3,10 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
-// A handle turned by dragging around its pivot; completes after targetAngle degrees of turning.
+// A handle turned by dragging around its pivot; completes after two turns, filling the "MachineCoffee" bar.
 public class UGUIRotater : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
-    public float targetAngle = 720f;
-    public string progressKey = "MachineCoffee";
+    const float TargetAngle = 720f;
     public UnityEvent onBeginDrag = new UnityEvent();
     public UnityEvent onEndDrag = new UnityEvent();
     public UnityEvent onComplete = new UnityEvent();
@@ -18,7 +17,7 @@ public class UGUIRotater : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
 
     private float PointerAngle(PointerEventData e)
     {
-        Vector3 d = UGUIDrag.PointerWorld(e) - transform.position;
+        Vector3 d = UGUIDrag.PointerWorld(e.position) - transform.position;
         return (float)(Math.Atan2(d.y, d.x) * 180.0 / Math.PI);
     }
 
@@ -39,8 +38,8 @@ public class UGUIRotater : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         m_lastAngle = a;
         transform.localEulerAngles = transform.localEulerAngles + new Vector3(0f, 0f, delta);
         m_turned += Mathf.Abs(delta);
-        Messenger.DispatchEvent<string, float>(ProgressIndicator.EVENT_SET_PROGRESS, progressKey, Mathf.Min(1f, m_turned / targetAngle));
-        if (m_turned >= targetAngle)
+        Messenger.DispatchEvent<string, float>(ProgressIndicator.EVENT_SET_PROGRESS, "MachineCoffee", Mathf.Min(1f, m_turned / TargetAngle));
+        if (m_turned >= TargetAngle)
         {
             m_done = true;
             onComplete.Invoke();

@@ -4,8 +4,6 @@ using UnityEngine;
 // Entrance animation of a UI element: shows it and pops it in from zero scale.
 public class UIEffect : MonoBehaviour
 {
-    public float delay;
-
     private Vector3 m_scale;
     private bool m_cached;
 
@@ -19,6 +17,6 @@ public class UIEffect : MonoBehaviour
         gameObject.SetActive(true);
         transform.DOKill();
         transform.localScale = Vector3.zero;
-        transform.DOScale(m_scale, 0.5f).SetDelay(delay).SetEase(Ease.OutBack);
+        transform.DOScale(m_scale, 0.5f).SetEase(Ease.OutBack);
     }
 }

@@ -1,8 +1,6 @@
 using System.Linq;
 using Level1;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -14,44 +12,7 @@ public class Level1Tests : GameTest
     BottomText text;
     UIToolCompleteCheck[] tools;
 
-    public override void Dispose()
-    {
-        PresentPopupController.AllPresentGot = false;
-        BasePageManager.sharedData.Remove("UnlockedMap");
-        base.Dispose();
-    }
-
-    static PointerEventData P(Vector3 p = default) => new PointerEventData { position = p };
-
-    static T Put<T>(string n, Transform parent, float x = 0, float y = 0) where T : Component
-    {
-        var c = Make<T>(n, parent);
-        c.transform.localPosition = new Vector3(x, y, 0);
-        return c;
-    }
-
-    static CollisionTriggerTool Tool(string n, Transform parent, float x, float y)
-    {
-        var go = Put<Image>(n, parent, x, y).gameObject;
-        go.AddComponent<UGUIDrag>();
-        return go.AddComponent<CollisionTriggerTool>();
-    }
-
-    static void Tap(Vector3 p)
-    {
-        Input.mousePosition = p;
-        Player.MouseDown(); Player.Frame(); Player.MouseUp(); Player.Frame();
-    }
-
-    // drag a UI tool from where it is so that its trigger point ends on `to`
-    static void Drag(Component tool, Vector3 to)
-    {
-        var d = tool.GetComponent<UGUIDrag>();
-        var e = P(tool.transform.position);
-        d.OnPointerDown(e); d.OnBeginDrag(e);
-        e.position = to;
-        d.OnDrag(e); d.OnEndDrag(e); d.OnPointerUp(e);
-    }
+    static CollisionTriggerTool Tool(string n, Transform parent, float x, float y) => Dragged(Put<Image>(n, parent, x, y));
 
     T Story<T>(Transform v, int vo) where T : LevelStoryBase
     {
@@ -64,7 +25,6 @@ public class Level1Tests : GameTest
     // prefabs and the "Level1" scene as the editor holds them; the level is loaded as the map loads it
     void Build(int first)
     {
-        Prefab("StarAnimImage", g => g.AddComponent<Image>());
         for (int i = 1; i <= 5; i++)
             Prefab("Flower" + i + "Popup", g =>
             {
@@ -103,7 +63,7 @@ public class Level1Tests : GameTest
             var c = Put<Toggle>("Color1", p.flagIconBar);
             c.group = p.toggleGroup;
             c.onValueChanged.AddListener(_ => p.OnFlagSelect(c.gameObject));
-            p.flagSprites = new[] { Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) };
+            p.flagSprites = new[] { Spr() };
             p.closeBtn.gameObject.AddComponent<DisplaySpriteFrames>();
             p.closeBtn.onTouchClick.AddListener(p.Close);
         });
@@ -120,34 +80,25 @@ public class Level1Tests : GameTest
             }).ToArray();
             p.bowlIngredients = p.ingredients.Select(_ => Make("Piece", p.bowl)).ToArray();
         });
-        OnScene("Level1", () => Scene(first));
+        OnScene("Level1", () => View(first));
         Loading.Create("Level1");
         Player.Run(3);
     }
 
-    void Scene(int first)
+    void View(int first)
     {
-        foreach (var n in new[] { "leveldone", "tooldone_fullscreen", "tool_small" }) Make<ParticleSystem>(n);
+        LevelParts();
         var cv = Make("Canvas");
         cv.SetActive(false);
         ui = Wire(cv.AddComponent<GameUIController>());
         var bar2 = Put<Image>("ClothBar", cv.transform).rectTransform;
         ui.secondBars = new[] { bar2 };
-        var tg = Make("BottomText", cv.transform);
-        tg.AddComponent<RectTransform>();
-        text = Wire(tg.AddComponent<BottomText>());
-        Make<Image>("Child", text.bgImage.transform);
-        text.btnNext.gameObject.AddComponent<Image>();
-        tools = Enumerable.Range(0, 5).Select(i =>
-        {
-            var c = Put<Image>("Tool" + i, ui.firstBar, 2 * i - 4, -8).gameObject.AddComponent<UIToolCompleteCheck>();
-            c.touchEnable = i == first;
-            return c;
-        }).ToArray();
+        text = Bottom(cv.transform);
+        tools = Tools(ui.firstBar, first, 0);
         var clip = tools[0].gameObject;
         Make<Bone2D.Armature>("Clip", clip.transform);
-        clip.AddComponent<UGUIDrag>().triggerPos = Put<Transform>("TriggerPos", clip.transform);
-        var ctt = clip.AddComponent<CollisionTriggerTool>();
+        clip.GetComponent<UGUIDrag>().triggerPos = Put<Transform>("TriggerPos", clip.transform);
+        var ctt = clip.GetComponent<CollisionTriggerTool>();
 
         gvc = Make<GameViewController>("GameView");
         var v = gvc.transform;
@@ -212,26 +163,29 @@ public class Level1Tests : GameTest
         Make<LevelPageManager>("LevelPageManager");
     }
 
-    void Next() => text.btnNext.OnPointerClick(P());
+    void Next() => Click(text.btnNext);
 
+    // the start story told, the tool bar shown, the tools before `first` finished as SetToolDone marks them
     void Begin(int first)
     {
         Build(first);
+        Assert.Null(Loading.current);
+        Assert.Equal("16", gvc.startStory.lv1_1.currentAnimation);
+        Assert.Equal("Hi", text.bottomText.text);
+        Assert.False(ui.firstBar.gameObject.activeSelf);
         Next();
         Player.Run(2);
-    }
-
-    // runs until the tool is marked complete; its star is flying then
-    void Done(int i)
-    {
-        for (int n = 0; n < 600 && !tools[i].Complete; n++) Player.Frame();
-        Assert.True(tools[i].Complete);
-        Assert.NotNull(GameObject.Find("StarAnimImage(Clone)"));
+        Assert.True(ui.firstBar.gameObject.activeSelf);
+        Assert.True(gvc.gaming.gameObject.activeSelf);
+        Assert.Contains("ModuleManager.EnterModule xxx True", Log);
+        foreach (var t in tools.Take(first)) t.gameObject.SendMessage("OnComplete");
     }
 
     void Trash()
     {
-        tools[0].OnPointerClick(P());
+        Click(tools[1]);
+        Assert.False(ui.secondBars[0].gameObject.activeSelf);
+        Click(tools[0]);
         Player.Run(1);
         var lid = gvc.trash.Find("TrashLid");
         Tap(lid.position);
@@ -242,21 +196,32 @@ public class Level1Tests : GameTest
             Player.Run(3.4f);
         }
         Tap(lid.position);
+        Done(tools, 0);
+        Assert.All(tools[0].GetComponent<CollisionTriggerTool>().targets, c =>
+        {
+            Assert.Equal("TrashSet", c.transform.parent.parent.name);
+            Assert.False(c.gameObject.activeInHierarchy);
+        });
+        Assert.False(gvc.trash.gameObject.activeSelf);
     }
 
     void Cloth()
     {
-        tools[1].OnPointerClick(P());
+        Click(tools[1]);
         Player.Run(1);
         ui.secondBars[0].Find("Cloth2").GetComponent<Toggle>().isOn = true;
-        ui.secondBars[0].Find("Confirm").GetComponent<Button>().OnPointerClick(P());
+        Click(ui.secondBars[0].Find("Confirm"));
         Player.Run(2);
         foreach (var b in gvc.bugs) Tap(b.position);
+        Done(tools, 1);
+        Assert.Equal(2, gvc.clothDisplay.displayIndex);
+        Assert.All(gvc.bugs, b => Assert.Equal(Vector3.zero, b.localScale));
+        Assert.True(ui.firstBar.gameObject.activeSelf);
     }
 
     void Basket()
     {
-        tools[2].OnPointerClick(P());
+        Click(tools[2]);
         Player.Run(2);
         foreach (var f in gvc.flowers.ToArray())
         {
@@ -276,11 +241,17 @@ public class Level1Tests : GameTest
             Drag(p.scissorsTool, o.GetChild(0).position);
             Player.Run(3.2f);
         }
+        Done(tools, 2);
+        Assert.Empty(gvc.flowers);
+        Assert.All(gvc.flowerShadows, s => Assert.Equal(1, s.GetComponent<DisplaySpriteFrames>().displayIndex));
+        Assert.Equal(gvc.basketSet, gvc.basket.parent);
+        Assert.Equal(Vector3.zero, gvc.basket.localPosition);
+        Assert.Null(ui.GetComponentInChildren<FlowerPopup>());
     }
 
     void Flags()
     {
-        tools[3].OnPointerClick(P());
+        Click(tools[3]);
         Player.Run(2);
         var p = ui.GetComponentInChildren<FlagPopup>();
         Drag(p.ropeLeftHandle, p.leftSet.position);
@@ -290,123 +261,44 @@ public class Level1Tests : GameTest
         var colour = p.flagIconBar.GetChild(0).GetComponent<Toggle>();
         foreach (var f in p.flags)
         {
-            f.GetComponent<Button>().OnPointerClick(P());
+            Click(f);
             colour.isOn = true;
         }
-        p.closeBtn.OnPointerClick(P());
-    }
-
-    void Salad()
-    {
-        tools[4].OnPointerClick(P());
-        Player.Run(1);
-        var p = ui.GetComponentInChildren<SaladPopup>();
-        foreach (var i in p.ingredients) i.GetComponent<Button>().OnPointerClick(P());
-        p.doneButton.GetComponent<Button>().OnPointerClick(P());
-    }
-
-    [Fact]
-    public void Level_loads_without_lock_plays_start_story_then_shows_tool_bar()
-    {
-        Build(0);
-        Assert.Null(Loading.current);
-        Assert.Equal("16", gvc.startStory.lv1_1.currentAnimation);
-        Assert.Equal("Hi", text.bottomText.text);
-        Assert.False(ui.firstBar.gameObject.activeSelf);
-        Next();
-        Player.Run(2);
-        Assert.True(ui.firstBar.gameObject.activeSelf);
-        Assert.True(gvc.gaming.gameObject.activeSelf);
-        Assert.Contains("ModuleManager.EnterModule xxx True", Log);
-    }
-
-    [Fact]
-    public void Trash_lid_opens_clip_bins_each_garbage_lid_closes_next_tool_enabled()
-    {
-        Begin(0);
-        tools[1].OnPointerClick(P());
-        Assert.False(ui.secondBars[0].gameObject.activeSelf);
-        Trash();
-        Done(0);
-        Assert.All(tools[0].GetComponent<CollisionTriggerTool>().targets, c =>
-        {
-            Assert.Equal("TrashSet", c.transform.parent.parent.name);
-            Assert.False(c.gameObject.activeInHierarchy);
-        });
-        Assert.False(gvc.trash.gameObject.activeSelf);
-        Assert.True(tools[1].touchEnable);
-    }
-
-    [Fact]
-    public void Tablecloth_chosen_and_confirmed_then_every_bug_tapped_away()
-    {
-        Begin(1);
-        Cloth();
-        Done(1);
-        Assert.Equal(2, gvc.clothDisplay.displayIndex);
-        Assert.All(gvc.bugs, b => Assert.Equal(Vector3.zero, b.localScale));
-        Assert.True(ui.firstBar.gameObject.activeSelf);
-    }
-
-    [Fact]
-    public void Basket_five_flowers_trimmed_last_piece_last_fly_to_place_then_basket_moves()
-    {
-        Begin(2);
-        Basket();
-        Done(2);
-        Assert.Empty(gvc.flowers);
-        Assert.All(gvc.flowerShadows, s => Assert.Equal(1, s.GetComponent<DisplaySpriteFrames>().displayIndex));
-        Assert.Equal(gvc.basketSet, gvc.basket.parent);
-        Assert.Equal(Vector3.zero, gvc.basket.localPosition);
-        Assert.Null(ui.GetComponentInChildren<FlowerPopup>());
-    }
-
-    [Fact]
-    public void Flags_rope_handles_set_every_flag_coloured_popup_closed_flags_hung()
-    {
-        Begin(3);
-        Flags();
-        Done(3);
+        Click(p.closeBtn);
+        Done(tools, 3);
         Assert.True(gvc.rope.gameObject.activeSelf);
         Assert.All(gvc.flags, f => Assert.True(f.gameObject.activeSelf && f.GetComponent<SpriteRenderer>().sprite != null));
         Assert.Null(ui.GetComponentInChildren<FlagPopup>());
     }
 
-    [Fact]
-    public void Flags_popup_closed_before_every_flag_is_coloured_leaves_tool_undone()
+    void Salad()
     {
-        Begin(3);
-        tools[3].OnPointerClick(P());
-        Player.Run(2);
-        ui.GetComponentInChildren<FlagPopup>().closeBtn.OnPointerClick(P());
-        Player.Run(3);
-        Assert.Null(ui.GetComponentInChildren<FlagPopup>());
-        Assert.False(gvc.rope.gameObject.activeSelf);
-        Assert.False(tools[3].Complete);
-    }
-
-    [Fact]
-    public void Salad_made_and_closed_bowl_placed()
-    {
-        Begin(4);
-        Salad();
-        Done(4);
+        Click(tools[4]);
+        Player.Run(1);
+        var p = ui.GetComponentInChildren<SaladPopup>();
+        foreach (var i in p.ingredients) Click(i.transform);
+        Click(p.doneButton.transform);
+        Done(tools, 4);
         var bowl = gvc.saladPos.GetChild(0);
         Assert.Equal(Vector3.zero, bowl.localPosition);
         Assert.Equal(0.4f, bowl.localScale.x, 3);
         Assert.Null(ui.GetComponentInChildren<SaladPopup>());
     }
 
+    [Theory, InlineData(0), InlineData(1), InlineData(2), InlineData(3), InlineData(4)]
+    public void Picnic_tool_played_by_the_player_does_its_job_shows_its_star_and_enables_the_next(int i)
+    {
+        Begin(i);
+        if (i < 4) Assert.False(tools[i + 1].touchEnable);
+        new System.Action[] { Trash, Cloth, Basket, Flags, Salad }[i]();
+    }
+
     [Fact]
-    public void All_five_tools_in_order_then_finish_story_and_level_complete()
+    public void Picnic_fifth_tool_done_then_finish_story_and_level_complete()
     {
         PresentPopupController.AllPresentGot = true;
-        Begin(0);
-        Trash(); Done(0);
-        Cloth(); Done(1);
-        Basket(); Done(2);
-        Flags(); Done(3);
-        Salad(); Done(4);
+        Begin(4);
+        Salad();
         Player.Run(4);
         Assert.Equal("20", gvc.finishStory.lv1_3.currentAnimation);
         Assert.Equal(1, UnlockManager.instance.GetUnlockMapLevel());
@@ -415,6 +307,19 @@ public class Level1Tests : GameTest
         Assert.Equal(2, UnlockManager.instance.GetUnlockMapLevel());
         Assert.Equal(2, BasePageManager.sharedData["UnlockedMap"]);
         Assert.Equal(1, UnlockManager.instance.GetLvCompleteCount());
-        Assert.Equal("MapPage", SceneManager.GetActiveScene().name);
+        Assert.Equal("MapPage", Scene);
+    }
+
+    [Fact]
+    public void Flags_popup_closed_before_every_flag_is_coloured_leaves_tool_undone()
+    {
+        Begin(3);
+        Click(tools[3]);
+        Player.Run(2);
+        Click(ui.GetComponentInChildren<FlagPopup>().closeBtn);
+        Player.Run(3);
+        Assert.Null(ui.GetComponentInChildren<FlagPopup>());
+        Assert.False(gvc.rope.gameObject.activeSelf);
+        Assert.False(tools[3].Complete);
     }
 }

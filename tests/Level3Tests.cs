@@ -2,7 +2,6 @@ using System.Linq;
 using Bone2D;
 using Level3;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -17,35 +16,6 @@ public class Level3Tests : GameTest
     Transform[] plants, slots;
     Transform mortar, cauldron, pot;
 
-    public override void Dispose()
-    {
-        BasePageManager.sharedData.Remove("UnlockedMap");
-        base.Dispose();
-    }
-
-    static PointerEventData At(Vector3 p) => new PointerEventData { position = p };
-
-    // what the event system sends on a tap
-    static void Tap(Component c)
-    {
-        var e = At(c.transform.position);
-        foreach (var h in c.GetComponents<IPointerDownHandler>()) h.OnPointerDown(e);
-        foreach (var h in c.GetComponents<IPointerUpHandler>()) h.OnPointerUp(e);
-        foreach (var h in c.GetComponents<IPointerClickHandler>()) h.OnPointerClick(e);
-    }
-
-    // drags a tool from where it is over each point, n drag updates at each
-    static void Drag(Component c, int n, params Vector3[] path)
-    {
-        var d = c.GetComponent<UGUIDrag>();
-        var end = At(path[path.Length - 1]);
-        d.OnPointerDown(At(c.transform.position));
-        d.OnBeginDrag(At(c.transform.position));
-        foreach (var p in path) for (int i = 0; i < n; i++) d.OnDrag(At(p));
-        d.OnEndDrag(end);
-        d.OnPointerUp(end);
-    }
-
     static Collider2D Col(Transform t) => t.Find("Col").GetComponent<Collider2D>();
 
     // a scene sprite with a target collider and a "SetPos" child
@@ -56,12 +26,6 @@ public class Level3Tests : GameTest
         Make("SetPos", t);
         t.position = new Vector3(x, y);
         return t;
-    }
-
-    static CollisionTriggerTool Drags(Component c)
-    {
-        c.gameObject.AddComponent<UGUIDrag>();
-        return c.gameObject.AddComponent<CollisionTriggerTool>();
     }
 
     static void HerbPrefab(GameObject g)
@@ -83,25 +47,19 @@ public class Level3Tests : GameTest
             p.bowlHerbs[i].gameObject.SetActive(false);
             p.herbStyle[i] = Make<Image>("Style" + i, g.transform);
             var h = Make<Image>("herbTool" + (i + 1), g.transform);
-            var c = Drags(h);
+            var c = Dragged(h);
             c.targets = new Collider2D[] { board };
             c.onHover.AddListener(p.OnHerbHover);
             h.transform.position = new Vector3(i - 3, 3);
         }
     }
 
-    // the Level3 scene with only `tool` enabled (tools used in order); the lock passed by purchase or video
-    void Build(int tool, bool video = false)
+    // the Level3 scene, tools used in order from `first`, those before it done; the lock passed by purchase or video
+    void Build(int first, bool video = false)
     {
         Make<Camera>("Main Camera");
-        foreach (var n in new[] { "leveldone", "tooldone_fullscreen", "tool_small" }) Make<ParticleSystem>(n);
-        Prefab("StarAnimImage", g => { });
-        Prefab("MiniIapPopup", g => g.AddComponent<IapPopUp>());
-        Prefab("ScenLocked", g =>
-        {
-            g.AddComponent<RectTransform>();
-            Wire(g.AddComponent<ScenLockedController>()).lockBtn.gameObject.AddComponent<Button>();
-        });
+        LevelParts();
+        LockPrefabs();
         Prefab("HerbPopup", HerbPrefab);
         Prefab("PresentPopup", g =>
         {
@@ -114,11 +72,7 @@ public class Level3Tests : GameTest
         canvas.SetActive(false);
         ui = Wire(canvas.AddComponent<GameUIController>());
         ui.secondBars = new[] { Make<RectTransform>("WaterBar", canvas.transform) };
-        var b = Make("BottomText", canvas.transform);
-        b.AddComponent<RectTransform>();
-        bt = Wire(b.AddComponent<BottomText>());
-        Make<Image>("Bg", bt.bgImage.transform);
-        bt.btnNext.gameObject.AddComponent<Image>();
+        bt = Bottom(canvas.transform);
 
         var view = Make("GameView");
         view.SetActive(false);
@@ -137,19 +91,12 @@ public class Level3Tests : GameTest
         v.startStory.lv3_1 = v.lv3_1;
         v.startStory.lv3_1Sk = v.lv3_1Sk;
         Wire(v.finishStory).enabled = false;
-        foreach (Component c in new Component[] { v.bowlFall, v.fire, v.magic, v.clicker, v.legDrag, v.spoonTool, v.mixParticle, v.woodMask })
+        v.bowlFall.gameObject.SetActive(first == 2); // out once the herbs are in, gone once pounded
+        foreach (Component c in new Component[] { v.fire, v.magic, v.clicker, v.legDrag, v.spoonTool, v.mixParticle, v.woodMask })
             c.gameObject.SetActive(false);
 
         v.useToolInOrder = true;
-        v.tools = new UIToolCompleteCheck[5];
-        for (int i = 0; i < 5; i++)
-        {
-            var t = Make<Image>("Tool" + i, ui.firstBar);
-            t.transform.localPosition = new Vector3(1.5f * i - 6, -5);
-            if (i % 2 == 0) Drags(t);
-            v.tools[i] = t.gameObject.AddComponent<UIToolCompleteCheck>();
-            v.tools[i].touchEnable = i == tool;
-        }
+        v.tools = Tools(ui.firstBar, first, 0, 2, 4);
         var can = v.tools[0].GetComponent<CollisionTriggerTool>();
         can.onClick.AddListener(v.OnSprinkToolClick);
         can.onHover.AddListener(v.OnSprinkToolHover);
@@ -172,7 +119,7 @@ public class Level3Tests : GameTest
             slots[i] = Target<SpriteRenderer>("Wood" + i, 2 * i - 4, -3);
             Make("Glow", Col(slots[i]).transform);
             var w = Make<Image>("WoodTool" + i, v.transform);
-            var c = Drags(w);
+            var c = Dragged(w);
             c.onHover.AddListener(v.OnWoodHover);
             c.targets = new[] { Col(slots[i]) };
             w.transform.position = new Vector3(6, -3);
@@ -188,7 +135,7 @@ public class Level3Tests : GameTest
         confirm = Make<Button>("Confirm", ui.secondBars[0]);
         confirm.onClick.AddListener(v.OnWaterConfirm);
         confirm.onClick.AddListener(ui.ShowFirstBar);
-        var spoon = Drags(v.spoonTool);
+        var spoon = Dragged(v.spoonTool);
         Make<Armature>("SpoonWater", v.spoonTool);
         pot = Target<Transform>("Pot", 3, 3);
         spoon.targets = new[] { Col(pot) };
@@ -201,154 +148,122 @@ public class Level3Tests : GameTest
         view.SetActive(true);
         Make<LevelPageManager>("LevelPage");
         Player.Run(1.5f);
-        var iap = canvas.GetComponentInChildren<IapPopUp>();
-        if (video)
-        {
-            PluginManager.Instance.adsPlugin.rewarded = true;
-            iap.OnClickVideo();
-        }
-        else
-        {
-            PluginManager.Instance.iapPlugin.paid = true;
-            iap.OnClickBuy();
-        }
+        Unlock(video);
         Player.Run(1f);
         v.startStory.SkipAll();
         Player.Run(1.5f);
+        foreach (var t in v.tools.Take(first)) t.gameObject.SendMessage("OnComplete");
     }
 
     void Sprink()
     {
-        Tap(v.tools[0]);
+        Click(v.tools[0]);
         Player.Run(1f);
-        Drag(v.tools[0], 100, plants.Select(p => p.position).ToArray());
-        Player.Run(3f);
+        foreach (var p in plants)
+        {
+            Drag(v.tools[0], p.position, 100);
+            Player.Run(0.6f);
+        }
+        Done(v.tools, 0);
+        Assert.All(plants, p => Assert.True(p.GetComponent<SpriteRenderer>().color.a <= 0.1f));
+        Assert.Equal(0.5f, v.progress.progress.fillAmount, 1);
     }
 
     void Herbs()
     {
-        Tap(v.tools[1]);
+        Click(v.tools[1]);
         Player.Run(1f);
         var p = canvas.GetComponentInChildren<HerbPopup>();
         for (int i = 1; i <= 3; i++)
         {
-            Drag(p.transform.Find("herbTool" + i), 1, new Vector3(0, -1));
+            Drag(p.transform.Find("herbTool" + i), new Vector3(0, -1));
             Player.Run(1.5f);
             p.knifeButton.onClick.Invoke();
             Player.Run(2.5f);
         }
-        Player.Run(5f);
+        Done(v.tools, 1);
+        Player.Run(3f);
+        Assert.Null(canvas.GetComponentInChildren<HerbPopup>());
+        Assert.Equal("Herbs", v.herbDonePos.GetChild(0).name);
+        Assert.False(v.herbBasket.gameObject.activeSelf);
+        Assert.True(v.bowlFall.gameObject.activeSelf);
     }
 
     void Pestle()
     {
-        Drag(v.tools[2], 210, mortar.position);
+        Drag(v.tools[2], mortar.position, 210);
         Player.Run(2.5f);
         v.clicker.onClick.Invoke();
-        Player.Run(4f);
+        Done(v.tools, 2);
+        Player.Run(2f);
+        Assert.True(v.progress.progress.fillAmount > 0.98f);
+        Assert.False(v.progress.gameObject.activeSelf);
+        Assert.True(v.bowl1.gameObject.activeSelf && !v.herbDonePos.gameObject.activeSelf);
+        Assert.Equal("animation", v.boiler.currentAnimation);
+        Assert.False(v.bowlFall.gameObject.activeSelf);
     }
 
     void Wood()
     {
-        Tap(v.tools[3]);
+        Click(v.tools[3]);
         Player.Run(1f);
         for (int i = 0; i < 4; i++)
         {
-            Drag(v.woodTools[i], 1, slots[i].position);
+            Drag(v.woodTools[i], slots[i].position);
             Player.Run(2.1f);
         }
-        Player.Run(2.6f);
+        Done(v.tools, 3);
+        Player.Run(1f);
+        Assert.All(Enumerable.Range(0, 4), i => Assert.Equal(v.woodTargetPos[i].position, slots[i].position));
+        Assert.True(v.fire.gameObject.activeSelf);
+        Assert.False(v.woodMask.gameObject.activeSelf);
     }
 
     void Water()
     {
-        Drag(v.tools[4], 1, cauldron.position);
+        Drag(v.tools[4], cauldron.position);
         Player.Run(1f);
         v.OnWaterSelect(Make("Water2", ui.secondBars[0]));
         confirm.onClick.Invoke();
-        Player.Run(6.5f);
+        Done(v.tools, 4);
+        Player.Run(1f);
+        Assert.Equal(1, v.waterSlot.displayIndex);
+        Assert.Equal("3_fall", v.waterArmature.currentAnimation);
+        Assert.True(v.mixParticle.gameObject.activeSelf);
     }
 
-    [Fact]
-    public void Watering_can_over_each_plant_shows_progress_and_enables_herbs()
+    [Theory]
+    [InlineData(0)]
+    [InlineData(1)]
+    [InlineData(2)]
+    [InlineData(3)]
+    [InlineData(4)]
+    public void Each_potion_tool_does_its_job_shows_its_star_and_enables_the_next(int tool)
     {
-        Build(0);
-        Sprink();
-        Assert.All(plants, p => Assert.True(p.GetComponent<SpriteRenderer>().color.a <= 0.1f));
-        Assert.Equal(0.5f, v.progress.progress.fillAmount, 1);
-        Assert.True(v.tools[0].Complete);
-        Assert.True(v.tools[1].touchEnable);
+        Build(tool);
+        new System.Action[] { Sprink, Herbs, Pestle, Wood, Water }[tool]();
     }
 
     [Fact]
     public void Tools_not_yet_enabled_ignore_taps_and_drags()
     {
         Build(0);
-        Tap(v.tools[1]);
-        Drag(v.tools[2], 10, mortar.position);
+        Click(v.tools[1]);
+        Drag(v.tools[2], mortar.position, 10);
         Player.Run(1f);
         Assert.Null(canvas.GetComponentInChildren<HerbPopup>());
         Assert.Equal(0f, mortar.GetComponent<Slot>().color.a);
     }
 
-    [Fact]
-    public void Three_herbs_cut_into_the_bowl_land_on_the_tray()
-    {
-        Build(1);
-        Herbs();
-        Assert.Null(canvas.GetComponentInChildren<HerbPopup>());
-        Assert.Equal("Herbs", v.herbDonePos.GetChild(0).name);
-        Assert.False(v.herbBasket.gameObject.activeSelf);
-        Assert.True(v.bowlFall.gameObject.activeSelf);
-        Assert.True(v.tools[1].Complete);
-    }
-
-    [Fact]
-    public void Pestle_fills_progress_then_a_click_pounds_the_herbs()
-    {
-        Build(2);
-        v.bowlFall.gameObject.SetActive(true); // as the herbs leave it
-        Pestle();
-        Assert.True(v.progress.progress.fillAmount > 0.98f);
-        Assert.False(v.progress.gameObject.activeSelf);
-        Assert.True(v.bowl1.gameObject.activeSelf && !v.herbDonePos.gameObject.activeSelf);
-        Assert.Equal("animation", v.boiler.currentAnimation);
-        Assert.False(v.bowlFall.gameObject.activeSelf);
-        Assert.True(v.tools[2].Complete);
-    }
-
-    [Fact]
-    public void Four_firewood_pieces_light_the_fire()
-    {
-        Build(3);
-        Wood();
-        Assert.All(Enumerable.Range(0, 4), i => Assert.Equal(v.woodTargetPos[i].position, slots[i].position));
-        Assert.True(v.fire.gameObject.activeSelf);
-        Assert.False(v.woodMask.gameObject.activeSelf);
-        Assert.True(v.tools[3].Complete);
-    }
-
-    [Fact]
-    public void Water_chosen_and_confirmed_is_poured()
-    {
-        Build(4);
-        Water();
-        Assert.Equal(1, v.waterSlot.displayIndex);
-        Assert.Equal("3_fall", v.waterArmature.currentAnimation);
-        Assert.True(v.mixParticle.gameObject.activeSelf);
-        Assert.True(v.tools[4].Complete);
-    }
-
     [Theory]
     [InlineData(false, 6)]
     [InlineData(true, 4)]
-    public void Fifth_tool_then_spoon_bottle_and_leg_end_in_finish_story_and_level_complete(bool video, int mapLevel)
+    public void Water_last_then_spoon_bottle_and_leg_end_in_finish_story_and_level_complete(bool video, int mapLevel)
     {
-        PresentPopupController.AllPresentGot = false;
-        Build(0, video);
-        Sprink(); Herbs(); Pestle(); Wood(); Water();
+        Build(4, video);
+        Water();
         Player.Run(3f);
-        Drag(v.spoonTool, 1, pot.position);
+        Drag(v.spoonTool, pot.position);
         Player.Run(9f);
         Assert.Equal("changestandby", v.lv3_1Sk.AnimationState.GetCurrent(0).animationName);
         v.clicker.onClick.Invoke();

@@ -4,13 +4,12 @@ using Bone2D;
 using Level5;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
 using UI5 = Level5.GameUIController;
 
-// Level 5 (first aid) played through its scene: lock bought, start story skipped, the five tools, finish story, level complete.
+// Level 5 (first aid) played through its scene: lock bought, start story skipped, each tool, then the finish story and level complete.
 public class Level5Tests : GameTest
 {
     GameViewController gvc;
@@ -21,13 +20,6 @@ public class Level5Tests : GameTest
     Button[,] opts = new Button[3, 2];
     Button[] confirm = new Button[3];
 
-    public override void Dispose()
-    {
-        PresentPopupController.AllPresentGot = false;
-        base.Dispose();
-    }
-
-    static Sprite Spr() => Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
     static TextAsset Csv(int n) => new TextAsset("timeLine,path,text\n" + string.Concat(Enumerable.Range(1, n).Select(i => "0,Vo/s" + i + ",Line " + i + "\n")));
     static T At<T>(T c, float x, float y, float z = 0) where T : Component { c.transform.localPosition = new Vector3(x, y, z); return c; }
     static GameObject Off(GameObject g) { g.SetActive(false); return g; }
@@ -39,20 +31,12 @@ public class Level5Tests : GameTest
         return c;
     }
 
-    // The Level5 scene with the tool `first` usable; the lock bought through the MiniIapPopup, the start story skipped.
+    // The Level5 scene, tools used in order from `first` (the earlier ones finished); the lock bought through the MiniIapPopup, the start story skipped.
     void Play(int first)
     {
-        foreach (var n in new[] { "leveldone", "tooldone_fullscreen", "tool_small" }) Make<ParticleSystem>(n);
-        Prefab("StarAnimImage", g => { });
-        Prefab("MiniIapPopup", g => g.AddComponent<IapPopUp>());
+        LevelParts();
+        LockPrefabs();
         Prefab("PresentPopup", g => Wire(g.AddComponent<PresentPopupController>()));
-        Prefab("ScenLocked", g =>
-        {
-            g.AddComponent<RectTransform>();
-            var s = g.AddComponent<ScenLockedController>();
-            s.mask = Make<Image>("mask", g.transform);
-            s.lockBtn = Make<Button>("lock", g.transform).transform;
-        });
 
         gvc = Make<GameViewController>("GameView");
         gvc.useToolInOrder = true;
@@ -74,40 +58,26 @@ public class Level5Tests : GameTest
                 b.onClick.AddListener(() => h(b.gameObject));
             }
             confirm[i] = Make<Button>("ok", bar);
-            confirm[i].onClick.AddListener(new UnityEngine.Events.UnityAction(ok[i]));
+            confirm[i].onClick.AddListener(new UnityAction(ok[i]));
             confirm[i].onClick.AddListener(ui.ShowFirstBar);
         }
         gvc.progress = Make<ProgressIndicator>("progress", canvas.transform);
         gvc.progress.mark = Make<Image>("mark", gvc.progress.transform).gameObject;
         Off(Wire(gvc.progress).background.gameObject);
-        bt = Make("BottomText", canvas.transform).AddComponent<RectTransform>().gameObject.AddComponent<BottomText>();
-        bt.btnNext = Make<Image>("next", bt.transform).gameObject.AddComponent<UITouchScale>();
-        Make<Image>("c", Wire(bt).bgImage.transform);
+        bt = Bottom(canvas.transform);
 
-        Action<CollisionTriggerTool>[] hover = { gvc.OnClipToolHover, gvc.OnTowelToolHover, gvc.OnNeedleToolHover, gvc.OnOnimentToolHover, gvc.OnBandToolHover };
-        gvc.tools = new UIToolCompleteCheck[5];
-        CollisionTriggerTool Tool(string n, int i, Action<CollisionTriggerTool> h)
+        UnityAction<CollisionTriggerTool>[] hover = { gvc.OnClipToolHover, gvc.OnTowelToolHover, gvc.OnNeedleToolHover, gvc.OnOnimentToolHover, gvc.OnBandToolHover, gvc.OnSwabToolHover };
+        gvc.tools = Tools(ui.firstBar, first, 0, 1, 2, 3, 4);
+        var swab = Put<Image>("Swab", ui.firstBar, -2, -8);
+        var ctt = gvc.tools.Select(t => t.GetComponent<CollisionTriggerTool>()).Append(Dragged(swab)).ToArray();
+        for (int i = 0; i < 6; i++)
         {
-            var g = At(Make<Image>(n, ui.firstBar), -4 + 2 * i, -4).gameObject;
-            g.AddComponent<UGUIDrag>();
-            Make<Armature>("arm", g.transform);
-            var c = g.AddComponent<CollisionTriggerTool>();
-            c.onHover.AddListener(new UnityEngine.Events.UnityAction<CollisionTriggerTool>(h));
-            return c;
-        }
-        var ctt = new CollisionTriggerTool[5];
-        for (int i = 0; i < 5; i++)
-        {
-            ctt[i] = Tool("Tool" + i, i, hover[i]);
-            var t = gvc.tools[i] = ctt[i].gameObject.AddComponent<UIToolCompleteCheck>();
-            t.touchEnable = i == first;
+            Make<Armature>("arm", ctt[i].transform);
+            ctt[i].onHover.AddListener(hover[i]);
         }
         gvc.tools[0].onClick.AddListener(gvc.ShowTrash);
-        ctt[1].progressKey = "TowelTool";
-        ctt[1].progress = gvc.progress;
-        var swab = Tool("Swab", 1, gvc.OnSwabToolHover);
-        swab.progressKey = "SwabTool";
-        swab.progress = gvc.progress;
+        (ctt[1].progressKey, ctt[5].progressKey) = ("TowelTool", "SwabTool");
+        ctt[1].progress = ctt[5].progress = gvc.progress;
         gvc.swabTool = Off(swab.gameObject).transform;
 
         var trash = gvc.trash = At(Make("trash", gaming).transform, 6, 0);
@@ -145,7 +115,7 @@ public class Level5Tests : GameTest
             At(w, -2 + 4 * k, 1);
         }
         for (int i = 1; i < 5; i++) ctt[i].targets = cols[i];
-        swab.targets = cols[0];
+        ctt[5].targets = cols[0];
         gvc.wounds = wounds;
         gvc.oinmentTouch = Off(At(Touch<Transform>("oinmentTouch", gaming, g => gvc.OnOnimentTouch()), 0, -1.5f).gameObject).transform;
         gvc.oinmentSlot = Make<Slot>("slot", gaming);
@@ -167,40 +137,13 @@ public class Level5Tests : GameTest
         Make<LevelPageManager>("LevelPageManager");
 
         Player.Run(1.5f);
-        PluginManager.Instance.iapPlugin.paid = true;
-        canvas.GetComponentInChildren<IapPopUp>().OnClickBuy();
+        Unlock();
         Player.Run(1f);
         Assert.True(gvc.startStory.lv5.gameObject.activeSelf);
         gvc.startStory.SkipAll();
         Player.Run(2f);
         Assert.True(ui.firstBar.gameObject.activeSelf && gaming.gameObject.activeSelf);
-    }
-
-    static void Click(Vector3 p)
-    {
-        Input.mousePosition = p;
-        Player.MouseDown();
-        Player.Frame();
-        Player.MouseUp();
-        Player.Frame();
-    }
-
-    // a drag from the tool to `to`, held there for `frames` frames
-    static void Drag(Component tool, Vector3 to, int frames = 1)
-    {
-        var d = tool.GetComponent<UGUIDrag>();
-        Assert.True(d.gameObject.activeInHierarchy);
-        var e = new PointerEventData { position = d.transform.position };
-        d.OnPointerDown(e);
-        d.OnBeginDrag(e);
-        for (int i = 0; i < frames; i++)
-        {
-            e.position = (Vector2)to + new Vector2(0, i % 2 * 0.1f);
-            d.OnDrag(e);
-            Player.Frame();
-        }
-        d.OnEndDrag(e);
-        d.OnPointerUp(e);
+        for (int i = 0; i < first; i++) gvc.tools[i].gameObject.SendMessage("OnComplete");
     }
 
     static void Press(Button b)
@@ -209,26 +152,13 @@ public class Level5Tests : GameTest
         b.onClick.Invoke();
     }
 
-    static bool RunUntil(Func<bool> done, float seconds = 10f)
-    {
-        for (int f = 0; f < seconds * 60 && !done(); f++) Player.Frame();
-        return done();
-    }
-
-    // the tool's star flies, then it is marked complete
-    void Done(int i)
-    {
-        bool star = false;
-        Assert.True(RunUntil(() => (star |= GameObject.Find("StarAnimImage(Clone)") != null) && gvc.tools[i].Complete));
-    }
-
     void Trash()
     {
         var lid = gvc.trash.Find("TrashLid");
-        gvc.tools[0].OnPointerClick(new PointerEventData());
+        Click(gvc.tools[0]);
         Player.Run(1f);
         Assert.True(ui.handClickTip.activeSelf);
-        Click(lid.position);
+        Tap(lid.position);
         Player.Run(1f);
         foreach (var p in pieces)
         {
@@ -236,16 +166,18 @@ public class Level5Tests : GameTest
             Player.Run(4f);
         }
         Assert.True(ui.handClickTip.activeSelf);
-        Click(lid.position);
+        Tap(lid.position);
+        Done(gvc.tools, 0);
+        Assert.All(pieces, p => Assert.Null(p.GetComponentInChildren<SpriteRenderer>().sprite));
+        Assert.False(gvc.trash.gameObject.activeSelf);
     }
 
-    void Towel(Action afterFirst = null)
+    void Towel()
     {
         foreach (var w in wounds)
         {
             Drag(gvc.tools[1], w.position, 100);
-            afterFirst?.Invoke();
-            afterFirst = null;
+            Assert.True(gvc.progress.background.gameObject.activeSelf && gvc.progress.GetProgress("TowelTool") > 0.1f);
             Player.Run(0.6f);
         }
         Player.Run(1f);
@@ -254,129 +186,87 @@ public class Level5Tests : GameTest
             Drag(gvc.swabTool, w.position, 100);
             Player.Run(0.6f);
         }
-    }
-
-    void Needle()
-    {
-        foreach (var w in wounds)
-        {
-            Drag(gvc.tools[2], w.position);
-            Player.Run(0.5f);
-            Press(opts[0, 1]);
-            Press(confirm[0]);
-            Player.Run(3.5f);
-        }
-        foreach (var w in wounds)
-        {
-            Click(w.Find("patch").position);
-            Player.Run(1.2f);
-        }
-    }
-
-    void Ointment()
-    {
-        foreach (var w in wounds)
-        {
-            Drag(gvc.tools[3], w.position);
-            Player.Run(1.5f);
-            Press(opts[1, 1]);
-            Press(confirm[1]);
-            Click(gvc.oinmentTouch.position);
-            Player.Run(4f);
-        }
-    }
-
-    void Band()
-    {
-        foreach (var w in wounds)
-        {
-            Drag(gvc.tools[4], w.position);
-            Player.Run(0.5f);
-            Press(opts[2, 1]);
-            Press(confirm[2]);
-            Player.Run(1f);
-        }
-        foreach (var w in wounds)
-        {
-            Click(w.Find("plast").position);
-            Player.Run(1.2f);
-        }
-    }
-
-    [Fact]
-    public void Trash_clip_moves_each_piece_into_the_trash_then_enables_the_towel()
-    {
-        Play(0);
-        Trash();
-        Done(0);
-        Assert.All(pieces, p => Assert.Null(p.GetComponentInChildren<SpriteRenderer>().sprite));
-        Assert.False(gvc.trash.gameObject.activeSelf);
-        Assert.True(gvc.tools[1].touchEnable);
-    }
-
-    [Fact]
-    public void Towel_then_swab_clean_each_wound_with_progress_shown()
-    {
-        Play(1);
-        Towel(() => Assert.True(gvc.progress.background.gameObject.activeSelf && gvc.progress.GetProgress("TowelTool") > 0.1f));
-        Done(1);
+        Done(gvc.tools, 1);
         Assert.All(wounds, w => Assert.All(w.GetComponentsInChildren<Slot>(), s => Assert.Equal(0f, s.color.a)));
         Assert.False(gvc.swabTool.gameObject.activeSelf);
     }
 
-    [Fact]
-    public void Needle_sews_the_chosen_patch_on_each_wound_then_each_patch_is_placed()
+    // each wound treated with the second choice of the tool's bar, then each wound tapped where `tap` is
+    void Treat(int tool, string tap = null)
     {
-        Play(2);
-        Needle();
-        Done(2);
-        Assert.All(wounds, w => Assert.Same(gvc.patchSprites[1], w.Find("patch/p0").GetComponent<SpriteRenderer>().sprite));
-        Assert.All(wounds, w => Assert.False(w.Find("patch").gameObject.activeSelf));
+        foreach (var w in wounds)
+        {
+            Drag(gvc.tools[tool], w.position);
+            Player.Run(new[] { 0.5f, 1.5f, 0.5f }[tool - 2]);
+            Press(opts[tool - 2, 1]);
+            Press(confirm[tool - 2]);
+            if (tool == 3) Tap(gvc.oinmentTouch.position);
+            Player.Run(new[] { 3.5f, 4f, 1f }[tool - 2]);
+        }
+        if (tap != null)
+            foreach (var w in wounds)
+            {
+                Tap(w.Find(tap).position);
+                Player.Run(1.2f);
+            }
+        Done(gvc.tools, tool);
     }
 
-    [Fact]
-    public void Ointment_chosen_is_rubbed_on_each_wound()
+    // the tool's job by the player's actions, its star, Complete and the next tool enabled
+    void Use(int tool)
     {
-        Play(3);
-        Ointment();
-        Done(3);
-        Assert.Equal(1, gvc.oinmentSlot.displayIndex);
-        Assert.All(wounds, w => Assert.Equal(0f, w.Find("wound").GetComponent<SpriteRenderer>().color.a));
+        switch (tool)
+        {
+            case 0: Trash(); break;
+            case 1: Towel(); break;
+            case 2:
+                Treat(2, "patch");
+                Assert.All(wounds, w => Assert.Same(gvc.patchSprites[1], w.Find("patch/p0").GetComponent<SpriteRenderer>().sprite));
+                Assert.All(wounds, w => Assert.False(w.Find("patch").gameObject.activeSelf));
+                break;
+            case 3:
+                Treat(3);
+                Assert.Equal(1, gvc.oinmentSlot.displayIndex);
+                Assert.All(wounds, w => Assert.Equal(0f, w.Find("wound").GetComponent<SpriteRenderer>().color.a));
+                break;
+            default:
+                Treat(4, "plast");
+                Assert.Same(gvc.plastSprites[1], gvc.tools[4].GetComponent<Image>().sprite);
+                Assert.All(wounds, w => Assert.Same(gvc.plastSprites[1], w.Find("plast").GetComponent<SpriteRenderer>().sprite));
+                break;
+        }
     }
 
-    [Fact]
-    public void Band_aid_chosen_is_put_on_each_wound_then_each_is_placed()
+    [Theory]
+    [InlineData(0)]
+    [InlineData(1)]
+    [InlineData(2)]
+    [InlineData(3)]
+    [InlineData(4)]
+    public void Each_tool_does_its_job_then_shows_its_star_and_enables_the_next(int tool)
     {
-        Play(4);
-        Band();
-        Done(4);
-        Assert.Same(gvc.plastSprites[1], gvc.tools[4].GetComponent<Image>().sprite);
-        Assert.All(wounds, w => Assert.Same(gvc.plastSprites[1], w.Find("plast").GetComponent<SpriteRenderer>().sprite));
+        Play(tool);
+        Use(tool);
     }
 
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void Five_tools_done_play_the_finish_story_then_the_present_or_the_map(bool allPresentsGot)
+    public void Band_aids_last_close_the_shell_then_the_finish_story_then_the_present_or_the_map(bool allPresentsGot)
     {
         PresentPopupController.AllPresentGot = allPresentsGot;
-        Play(0);
-        Trash(); Done(0);
-        Towel(); Done(1);
-        Needle(); Done(2);
-        Ointment(); Done(3);
-        Band(); Done(4);
-        Assert.True(RunUntil(() => gvc.finishStory.lv5.gameObject.activeSelf, 4f));
+        Play(4);
+        Use(4);
+        Assert.Equal("2close", gvc.shell.currentAnimation);
         Assert.All(wounds, w => Assert.False(w.gameObject.activeSelf));
+        Until(() => gvc.finishStory.lv5.gameObject.activeSelf, 4f);
         for (int i = 0; i < 6; i++)
         {
             Player.Run(2.5f);
-            bt.btnNext.OnPointerClick(new PointerEventData());
+            Click(bt.btnNext);
         }
-        if (allPresentsGot)
-            Assert.True(RunUntil(() => SceneManager.GetActiveScene().name == "MapPage", 4f));
-        else
-            Assert.True(RunUntil(() => GameObject.Find("Canvas")?.GetComponentInChildren<PresentPopupController>() != null, 4f));
+        if (allPresentsGot) Until(() => Scene == "MapPage", 4f);
+        else Until(() => GameObject.Find("Canvas")?.GetComponentInChildren<PresentPopupController>() != null, 4f);
         Assert.Equal(1, UnlockManager.instance.GetLvCompleteCount());
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Shop = IapPopUp.IapShopType;
@@ -16,23 +14,17 @@ public class LockTests : GameTest
 
     public LockTests()
     {
-        Reset();
-        Prefab("ScenLocked", g => { g.AddComponent<RectTransform>(); Wire(g.AddComponent<ScenLockedController>()).lockBtn.gameObject.AddComponent<Button>(); });
-        Prefab("MiniIapPopup", g => Wire(g.AddComponent<IapPopUp>()));
+        LockPrefabs();
         foreach (var n in new[] { "Level1", "Level2" })
             OnScene(n, () =>
             {
-                foreach (var p in new[] { "leveldone", "tooldone_fullscreen", "tool_small" }) Make<ParticleSystem>(p);
+                LevelParts();
                 Make<GameUIController>("Canvas");
                 var v = Make("GameView");
                 if (n == "Level1") { var g = v.AddComponent<Level1.GameViewController>(); g.startStory = Story<Level1.LevelStartStory>(v); view = g; Make<Level1.LevelPageManager>(n); }
                 else { var g = v.AddComponent<Level2.GameViewController>(); g.startStory = Story<Level2.LevelStartStory>(v); view = g; Make<Level2.LevelPageManager>(n); }
             });
     }
-
-    public override void Dispose() { base.Dispose(); Reset(); }
-
-    static void Reset() { PresentPopupController.AllPresentGot = false; BasePageManager.sharedData.Remove("UnlockedMap"); }
 
     static T Story<T>(GameObject v) where T : LevelStoryBase
     {
@@ -42,8 +34,6 @@ public class LockTests : GameTest
     }
 
     static void Go(string scene) { Loading.Create(scene); Player.Run(2.2f); }
-    static T Find<T>() where T : Component => GameObject.Find("Canvas").GetComponentInChildren<T>();
-    static string Scene => SceneManager.GetActiveScene().name;
     static bool Locked => ScenLockedController.Instance;
 
     // bought through the shop the icons open, the billing answering paid
@@ -78,11 +68,10 @@ public class LockTests : GameTest
         return c;
     }
 
-    static void Click(dynamic c)
+    static void Touch(dynamic c)
     {
-        if (c is SpriteTouchLock) { Input.mousePosition = c.transform.position; Player.MouseDown(); Player.Frame(); Player.MouseUp(); }
-        else c.OnPointerClick(new PointerEventData());
-        Player.Frame();
+        if (c is SpriteTouchLock) Tap(c.transform.position);
+        else { Click(c); Player.Frame(); }
     }
 
     [Fact]
@@ -136,25 +125,13 @@ public class LockTests : GameTest
         Assert.Equal("MapPage", Scene);
     }
 
-    [Fact]
-    public void Level_complete_unlocks_next_map_level_counts_and_shows_present()
-    {
-        Presents(6);
-        Go("Level1");
-        Level1.LevelPageManager.Instance.SetLevelComplete();
-        Player.Run(2.5f);
-        Assert.Equal(2, (int)BasePageManager.sharedData["UnlockedMap"]);
-        Assert.Equal(2, UnlockManager.instance.GetUnlockMapLevel());
-        Assert.Equal(1, UnlockManager.instance.GetLvCompleteCount());
-        Assert.NotNull(Find<PresentPopupController>());
-    }
-
     [Theory]
+    [InlineData(null, false, 2, 2, "Level1")]
     [InlineData(Shop.Full_Level, false, 0, 6, "Level1")]
     [InlineData(Shop.Full_Decora, false, 2, 2, "MapPage")]
     [InlineData(Shop.Full_Version, false, 0, 6, "MapPage")]
     [InlineData(null, true, 2, 2, "MapPage")]
-    public void Level_complete_map_level_never_lowered_and_present_skipped_when_all_unlocked(Shop? bought, bool allPresents, int shared, int map, string scene)
+    public void Level_complete_unlocks_next_map_level_never_lowers_it_counts_and_shows_present_unless_all_unlocked(Shop? bought, bool allPresents, int shared, int map, string scene)
     {
         Presents(6);
         if (bought != null) Buy(bought.Value);
@@ -164,7 +141,9 @@ public class LockTests : GameTest
         Player.Run(3.5f);
         Assert.Equal(shared, BasePageManager.sharedData.TryGetValue("UnlockedMap", out var v) ? (int)v : 0);
         Assert.Equal(map, UnlockManager.instance.GetUnlockMapLevel());
+        Assert.Equal(1, UnlockManager.instance.GetLvCompleteCount());
         Assert.Equal(scene, Scene);
+        if (scene == "Level1") Assert.NotNull(Find<PresentPopupController>());
     }
 
     [Fact]
@@ -221,7 +200,7 @@ public class LockTests : GameTest
         dynamic s = Item(typeof(SpriteTouchLock), "s", Shop.Full_Level, false, sprites), t = Item(typeof(BaseTool), "t", Shop.Full_Level, false, canvas);
         Player.Frame();
         Assert.True(a.IsLocked && b.IsLocked && s.IsLocked && t.IsLocked && b.lockIcon.activeSelf);
-        Click(t);
+        Touch(t);
         var shop = Find<IapPopUp>();
         Assert.Equal(Shop.Full_Level, shop.shopType);
         shop.OnClickBuy();
@@ -232,7 +211,7 @@ public class LockTests : GameTest
         Assert.True(!s.IsLocked && b.IsLocked);
         Player.Run(1);
         Assert.False(t.IsLocked);
-        Click(a);
+        Touch(a);
         shop = Find<IapPopUp>();
         Assert.Equal(Shop.Full_Decora, shop.shopType);
         shop.OnClickBuy();
@@ -249,7 +228,7 @@ public class LockTests : GameTest
         dynamic a = Item(kind, "v1", Shop.Full_Version, true, canvas), other = Item(kind, "v2", Shop.Full_Version, true, canvas), old = Item(kind, "v3", Shop.Full_Version, true, canvas);
         PlayerPrefs.SetString("v3", DateTime.Now.AddHours(-25).Ticks.ToString());
         Player.Frame();
-        Click(a);
+        Touch(a);
         var shop = Find<IapPopUp>();
         Assert.True(shop.videoButton.activeSelf);
         shop.OnClickVideo();

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -17,22 +15,14 @@ public class PageTests : GameTest
         foreach (var n in new[] { "AlertPopUp", "ReteUsSecondPopUp" })
             Prefab(n, g => { g.AddComponent<RectTransform>(); Wire(g.AddComponent<AlertPopUpController>()); });
         Prefab("RateUsPopUp", g => g.AddComponent<RateUsPopUp>());
-        Prefab("MiniIapPopup", g => g.AddComponent<IapPopUp>());
-        Prefab("ScenLocked", g => { g.AddComponent<RectTransform>(); Wire(g.AddComponent<ScenLockedController>()).lockBtn.gameObject.AddComponent<Button>(); });
+        LockPrefabs();
     }
 
-    public override void Dispose() { UnlockManager.currentLv = 1; BasePageManager.sharedData.Remove("UnlockedMap"); base.Dispose(); }
-
-    static string Scene => SceneManager.GetActiveScene().name;
     static Transform Canvas() => Make("Canvas").AddComponent<RectTransform>();
-    static T Find<T>() => GameObject.Find("Canvas").GetComponentInChildren<T>();
-    static Sprite Spr() => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-    static void Clip(string p, float len = 1) => Resources.Add(p, AudioClip.Create(p, (int)(44100 * len), 1, 44100, false));
     static bool Playing(string clip) => AudioManager.Instance.GetComponents<AudioSource>().Any(s => s.isPlaying && s.clip.name == clip);
-    static void Click(Transform t) { Input.mousePosition = t.position; Player.MouseDown(); Player.Frame(); Player.MouseUp(); Player.Frame(); }
     static void Answer(AlertPopUpController c, bool yes) { if (yes) c.OnClickYES(); else c.OnClickNO(); }
     static UnlockManager Um => UnlockManager.instance;
-    static int Done => Um.GetLvCompleteCount();
+    static int Completed => Um.GetLvCompleteCount();
     static void Load(string scene, Action build, float run, float hold = 0) { OnScene(scene, build); Loading.Create(scene).nextDelay = hold; Player.Run(run); }
 
     void LoadHome(float hold = 0) => Load("HomePage", () =>
@@ -65,7 +55,7 @@ public class PageTests : GameTest
         Assert.False(play.enabled);
         Player.Run(2f); Assert.True(play.enabled && play.transform.localScale.x >= 1f);
         var logo = arm.GetComponent<LogoController>();
-        logo.OnPointerClick(new PointerEventData());
+        Click(logo);
         Assert.False(logo.enabled);
         Player.Run(0.15f); Assert.Equal(1.05f, arm.transform.localScale.x, 2);
         Player.Run(0.4f); Assert.True(logo.enabled && arm.transform.localScale == Vector3.one);
@@ -97,6 +87,7 @@ public class PageTests : GameTest
         Answer(c, yes);
         Player.Run(1.5f); Assert.Equal(yes ? 1 : 4, Um.GetUnlockMapLevel());
         Assert.Equal(yes ? 1 : 3, PlayerPrefs.GetInt("CurrentLv"));
+        Assert.Equal(yes ? 1 : 3, UnlockManager.currentLv);
     }
 
     [Fact]
@@ -199,8 +190,8 @@ public class PageTests : GameTest
         PluginManager.Instance.iapPlugin.paid = true;
         shop.OnClickBuy();
         Assert.Equal(6, Open());
-        Click(lvs[2]);
-        Click(lvs[1]);
+        Tap(lvs[2].position);
+        Tap(lvs[1].position);
         bool passed = false;
         for (int i = 0; i < 360 && Scene == "MapPage"; i++)
         {
@@ -216,7 +207,7 @@ public class PageTests : GameTest
     {
         PluginManager.Instance.IsAdRemovedByIAP = adsRemoved;
         LoadMap();
-        Click(lvs[0]);
+        Tap(lvs[0].position);
         Assert.True(Loading.current != null && Shown(0) == view.mapStatusClick);
         Player.Run(1.1f); Assert.True(Scene == "Level1" && Log.Contains("AdsPlugin.ShowAd 2722") != adsRemoved);
     }
@@ -255,9 +246,7 @@ public class PageTests : GameTest
         Load("Level6", () =>
         {
             var c = Canvas();
-            bt = Wire(Make<BottomText>("BottomText", c));
-            bt.gameObject.AddComponent<RectTransform>(); bt.btnNext.gameObject.AddComponent<Image>();
-            Make<Image>("fill", bt.bgImage.transform);
+            bt = Bottom(c);
             var fin = Make<FinishPageManager>("Level6");
             fin.uiController = Wire(Make<FinishUIController>("UI", c));
             var gv = Make("GameView"); gv.SetActive(false);
@@ -276,22 +265,21 @@ public class PageTests : GameTest
         PluginManager.Instance.IsAdRemovedByIAP = adsRemoved;
         LoadFinish();
         Assert.True(ScenLockedController.Instance != null && !l6.gameObject.activeInHierarchy);
-        PluginManager.Instance.iapPlugin.paid = true;
-        Find<IapPopUp>().OnClickBuy();
+        Unlock();
         Player.Run(0.8f);
         for (int i = 1; i <= 4; i++)
         {
             Player.Run(0.2f); Assert.True(l6.lv6_1.AnimationState.GetCurrent(0).animationName == "f" + i && Playing("Vo/f" + i));
             Player.Run(3.3f); Assert.True(bt.bottomText.text == "Line " + i && !l6.next.gameObject.activeSelf);
-            bt.btnNext.OnPointerClick(new PointerEventData());
+            Click(bt.btnNext);
         }
         Assert.True(l6.next.gameObject.activeSelf);
         l6.OnNext();
         Player.Frame(); Assert.True(Playing("Sounds/LV6/next0"));
         Player.Run(1.9f); Assert.True(Playing("Sounds/LV6/next1") && Playing("Sounds/LV6/type"));
         Player.Run(1f); Assert.EndsWith("romantic!", l6.nextText.text);
-        Player.Run(8.5f); Assert.True(Log.Contains("AdsManager.ShowAds Interstitial") != adsRemoved && Done == 0);
-        Player.Run(1f); Assert.Equal(1, Done);
+        Player.Run(8.5f); Assert.True(Log.Contains("AdsManager.ShowAds Interstitial") != adsRemoved && Completed == 0);
+        Player.Run(1f); Assert.Equal(1, Completed);
         Player.Run(1.5f); Assert.Equal("MapPage", Scene);
     }
 
@@ -315,7 +303,7 @@ public class PageTests : GameTest
             Player.Run(1.5f);
         }
         Assert.Equal(click < 2, Um.GetRateused() && Log.Contains("InternalSdk.rateUs"));
-        Assert.Equal(click < 2 ? 3 : 0, Done);
+        Assert.Equal(click < 2 ? 3 : 0, Completed);
     }
 
     [Theory, InlineData(true), InlineData(false)]

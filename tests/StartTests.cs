@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class StartTests : GameTest
@@ -15,8 +14,6 @@ public class StartTests : GameTest
         protected override void OnLoadingRemoved() { removed++; removedAt = Time.time; texLoaded = loadedTexture2D.ContainsKey("Tex/bg"); }
     }
 
-    static string Scene => SceneManager.GetActiveScene().name;
-
     public override void Dispose()
     {
         base.Dispose();
@@ -24,7 +21,6 @@ public class StartTests : GameTest
         UnlockManager.all_content = "all_content";
         UnlockManager.all_level = "all_level";
         UnlockManager.no_ads = "no_ads";
-        UnlockManager.currentLv = 1;
     }
 
     [Fact]
@@ -85,74 +81,25 @@ public class StartTests : GameTest
         Assert.True(loading == null);
     }
 
+    // UnlockManager's rules that the shop, level and present paths do not show on their own
     [Fact]
-    public void Unlock_purchases_grant_levels_content_and_full_version()
-    {
-        var um = UnlockManager.instance;
-        Assert.False(um.GetUnlockAllContent() || um.GetUnlockAllLevel() || um.GetUnlockFullVersion() || um.GetMapSceneUnlockStatus("Level2"));
-        um.SaveMapSceneUnlocked("Level3");
-        Assert.True(um.GetMapSceneUnlockStatus("Level3"));
-        Assert.False(um.GetMapSceneUnlockStatus("Level4"));
-        um.SaveUnlockAllContent();
-        Assert.True(um.GetUnlockAllContent());
-        Assert.False(um.GetUnlockAllLevel());
-        um.SaveUnlockAllLevel();
-        Assert.True(um.GetMapSceneUnlockStatus("Level4"));
-        Assert.Equal(6, um.GetUnlockMapLevel());
-        Assert.False(um.GetUnlockFullVersion());
-        PluginManager.Instance.IsAdRemovedByIAP = true;
-        Assert.True(um.GetUnlockFullVersion());
-
-        PlayerPrefs.DeleteAll();
-        PluginManager.Instance.IsAdRemovedByIAP = false;
-        um.SaveUnlockFullVersion();
-        Assert.True(um.GetUnlockFullVersion() && um.GetUnlockAllContent() && um.GetUnlockAllLevel() && um.GetMapSceneUnlockStatus("Level5"));
-        Assert.Equal(6, um.GetUnlockMapLevel());
-    }
-
-    [Fact]
-    public void Video_unlocks_last_24_hours()
-    {
-        var um = UnlockManager.instance;
-        var icon = Make<ToolIconButton>("Icon");
-        var sprite = Make<SpriteTouchLock>("Sprite");
-        var tool = Make<BaseTool>("Tool");
-        (icon.id, sprite.id, tool.id) = ("icon", "sprite", "tool");
-        icon.lockType = ToolIconButton.LockType.Video;
-        sprite.lockType = SpriteTouchLock.LockType.Video;
-        tool.lockType = BaseTool.LockType.Video;
-        Func<bool>[] unlocked = { () => um.GetIDUnlockStatus("gift"), () => um.GetSideIconUnlockStatus(icon),
-            () => um.GetSpriteUnlockStatus(sprite), () => um.GetToolUnlockStatus(tool) };
-        Assert.All(unlocked, u => Assert.False(u()));
-        um.SaveById("gift");
-        um.SaveSideIconUnlock(icon);
-        um.SaveSpriteIconUnlock(sprite);
-        um.SaveToolUnlock(tool);
-        Assert.All(unlocked, u => Assert.True(u()));
-        // as saved by the game a day and an hour ago
-        foreach (var id in new[] { "gift", "icon", "sprite", "tool" })
-            PlayerPrefs.SetString(id, DateTime.Now.AddHours(-25).Ticks.ToString());
-        Assert.All(unlocked, u => Assert.False(u()));
-    }
-
-    [Fact]
-    public void Progress_map_level_reset_rated_and_completion_count()
+    public void Map_level_never_lowered_present_unlock_lasts_a_day_full_version_by_its_parts()
     {
         var um = UnlockManager.instance;
         um.SetMapLevel(4);
         um.SetMapLevel(2);
         Assert.Equal(4, um.GetUnlockMapLevel());
-        UnlockManager.currentLv = 3;
-        um.SaveCurrentlv();
-        um.ResetMapLevel();
-        Assert.Equal(new[] { 1, 1, 1 }, new[] { um.GetUnlockMapLevel(), UnlockManager.currentLv, PlayerPrefs.GetInt("CurrentLv") });
-        Assert.False(um.GetRateused());
-        um.SaveRateused();
-        Assert.True(um.GetRateused());
-        um.SaveLvCompleteCount();
-        um.SaveLvCompleteCount();
-        Assert.Equal(2, um.GetLvCompleteCount());
-        um.ResetLvCompleteCount();
-        Assert.Equal(0, um.GetLvCompleteCount());
+        um.SaveById("gift");
+        Assert.True(um.GetIDUnlockStatus("gift"));
+        PlayerPrefs.SetString("gift", DateTime.Now.AddHours(-25).Ticks.ToString());
+        Assert.False(um.GetIDUnlockStatus("gift"));
+        um.SaveUnlockAllContent();
+        um.SaveUnlockAllLevel();
+        Assert.False(um.GetUnlockFullVersion());
+        PluginManager.Instance.IsAdRemovedByIAP = true;
+        Assert.True(um.GetUnlockFullVersion());
+        PlayerPrefs.DeleteAll();
+        um.SaveUnlockFullVersion();
+        Assert.True(um.GetUnlockAllContent() && um.GetUnlockAllLevel());
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -12,18 +11,6 @@ public class StoryTests : GameTest
     Sprite[] heads;
     int ended;
 
-    static void Until(Func<bool> done, float max = 12f)
-    {
-        for (float t = 0; !done(); t += 1 / 60f) { Assert.True(t < max, "timed out"); Player.Frame(); }
-    }
-
-    static AudioClip Clip(string path, float len = 1f)
-    {
-        var c = AudioClip.Create(path, (int)(44100 * len), 1, 44100, false);
-        Resources.Add(path, c);
-        return c;
-    }
-
     static bool Sounding(AudioClip c, bool playing = true) =>
         AudioManager.Instance.GetComponents<AudioSource>().Any(a => a.clip == c && (a.isPlaying || !playing));
 
@@ -32,22 +19,18 @@ public class StoryTests : GameTest
         || s.GetComponentsInChildren<SkeletonAnimation>(true).Any(k => k.AnimationState.GetCurrent(0)?.animationName == n);
 
     // the page's Canvas with its BottomText
-    void Bottom()
+    void Page()
     {
-        var canvas = Make("Canvas");
-        Make("SkipBtn", canvas.transform);
-        b = Make<RectTransform>("BottomText", canvas.transform).gameObject.AddComponent<BottomText>();
-        b.btnNext = Make<Image>("next", b.transform).gameObject.AddComponent<UITouchScale>();
-        Wire(b);
-        Make<Image>("in", b.bgImage.transform);
+        var canvas = Make("Canvas").transform;
+        Make("SkipBtn", canvas);
+        b = Bottom(canvas);
     }
 
     // a story holding `rows` rows "head,Vo/aN,line N"
     LevelStoryBase Story(Type type, int rows)
     {
-        Bottom();
-        var tex = new Texture2D(4, 4);
-        heads = new[] { 0, 1 }.Select(i => Sprite.Create(tex, new Rect(0, 0, 4, 4), Vector2.zero)).ToArray();
+        Page();
+        heads = new[] { Spr(), Spr() };
         var csv = "timeLine,path,text";
         for (int i = 0; i < rows; i++) { csv += "\n" + (i % 2) + ",Vo/a" + i + ",line " + i; Clip("Vo/a" + i); }
         var s = (LevelStoryBase)Make("Story").AddComponent(type);
@@ -66,9 +49,9 @@ public class StoryTests : GameTest
 
     // waits for row i to be typed out with the Next button up
     void Row(int i) =>
-        Until(() => b.bottomText.text == "line " + i && b.btnNext.GetComponent<Image>().raycastTarget);
+        Until(() => b.bottomText.text == "line " + i && b.btnNext.GetComponent<Image>().raycastTarget, 12);
 
-    void Next() => b.btnNext.OnPointerClick(new PointerEventData());
+    void Next() => Click(b.btnNext);
 
     [Theory]
     [InlineData(typeof(Level1.LevelStartStory), 3)]
@@ -113,7 +96,7 @@ public class StoryTests : GameTest
     public void SkipAll_ends_story_at_once_and_stops_voice()
     {
         var s = Story(typeof(Level5.LevelStartStory), 7);
-        Until(() => b.bottomText.text.Length > 0);
+        Until(() => b.bottomText.text.Length > 0, 12);
         Assert.True(Sounding(Resources.Load<AudioClip>("Vo/a0")));
         s.SkipAll();
         Assert.Equal(1, ended);
@@ -129,7 +112,7 @@ public class StoryTests : GameTest
     // the story page's sound timeline with a BottomText listening
     void Timeline(string csv)
     {
-        Bottom();
+        Page();
         Player.Frame();
         SoundTimeLinePlayer.Instance.PlayTimeLine(new TextAsset("time,path,text\n" + csv));
     }
@@ -182,13 +165,12 @@ public class StoryTests : GameTest
         Assert.False(Sounding(sound));
     }
 
-    ProgressIndicator Indicator(bool active = true)
+    ProgressIndicator Indicator()
     {
         var p = Make<ProgressIndicator>("Progress");
         p.mark = Make<RectTransform>("mark", p.transform).gameObject;
         Wire(p);
         Player.Frame();
-        p.gameObject.SetActive(active);
         return p;
     }
 
@@ -234,36 +216,5 @@ public class StoryTests : GameTest
         Player.Run(3);
         Assert.False(p.gameObject.activeSelf);
         Assert.Equal(0f, p.GetProgress("k"));
-    }
-
-    [Fact]
-    public void Tool_drag_start_shows_its_progress_key()
-    {
-        var p = Indicator(false);
-        var tool = Make<UGUIDrag>("RollingTool");
-        var ctt = tool.gameObject.AddComponent<CollisionTriggerTool>();
-        ctt.progressKey = "RollingTool";
-        ctt.progress = p;
-        Player.Frame();
-        tool.OnPointerDown(new PointerEventData());
-        tool.OnBeginDrag(new PointerEventData());
-        Assert.True(p.gameObject.activeSelf);
-        p.setProgress("RollingTool", 0.3f);
-        Player.Run(1);
-        Assert.InRange(p.progress.fillAmount, 0.29f, 0.3f);
-    }
-
-    [Fact]
-    public void Coffee_handle_turning_fills_MachineCoffee()
-    {
-        var p = Indicator(false);
-        p.showProgress("MachineCoffee");
-        var handle = Make<UGUIRotater>("handle");
-        Func<float, float, PointerEventData> at = (x, y) => new PointerEventData { position = new Vector2(x, y) };
-        handle.OnBeginDrag(at(1, 0));
-        handle.OnDrag(at(0, 1));
-        handle.OnDrag(at(-1, 0));
-        Player.Run(2);
-        Assert.InRange(p.progress.fillAmount, 0.24f, 0.25f);
     }
 }

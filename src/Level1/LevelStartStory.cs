@@ -8,11 +8,6 @@ namespace Level1
     {
         public Bone2D.Armature lv1_1;
 
-        protected override void Start()
-        {
-            base.Start();
-        }
-
         public override void StartStory()
         {
             base.StartStory();
@@ -40,11 +35,6 @@ namespace Level1
             {
                 PlayStory(lv1_1);
             }
-        }
-
-        public void ContinueDialogue()
-        {
-            StartCoroutine(StartDialogue());
         }
 
         protected override void OnStoryFinish()

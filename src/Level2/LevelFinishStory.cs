@@ -9,11 +9,6 @@ namespace Level2
     {
         public Bone2D.Armature lv2_3;
 
-        protected override void Start()
-        {
-            base.Start();
-        }
-
         public override void StartStory()
         {
             base.StartStory();
@@ -41,11 +36,6 @@ namespace Level2
             {
                 PlayStory(lv2_3);
             }
-        }
-
-        public void ContinueDialogue()
-        {
-            StartCoroutine(StartDialogue());
         }
     }
 }

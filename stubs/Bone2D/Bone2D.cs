@@ -8,7 +8,7 @@ namespace Bone2D
     public class Armature : MonoBehaviour
     {
         // Every animation lasts this long (the animation data is missing).
-        public static float animationLength = 1f;
+        const float AnimationLength = 1f;
 
         public int sortingOrder;
         public string sortingLayerName = "Default";
@@ -39,7 +39,7 @@ namespace Bone2D
         {
             currentAnimation = name;
             s_Pending.RemoveAll(p => p.armature == (object)this);
-            s_Pending.Add(new Pending { armature = this, done = onComplete, left = animationLength });
+            s_Pending.Add(new Pending { armature = this, done = onComplete, left = AnimationLength });
         }
 
         public void PlayAnimationByIndex(int index, Action onComplete = null, float fadeTime = 0f) =>

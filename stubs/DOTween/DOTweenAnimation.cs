@@ -5,13 +5,10 @@ namespace DG.Tweening
 {
     public class DOTweenAnimation : MonoBehaviour
     {
-        public float duration = 0.3f;
-        public float scale = 1.1f;
-
         public void DOPlay()
         {
             transform.DOKill(true);
-            transform.DOScale(transform.localScale * scale, duration).SetLoops(2, LoopType.Yoyo);
+            transform.DOScale(transform.localScale * 1.1f, 0.3f).SetLoops(2, LoopType.Yoyo);
         }
     }
 }

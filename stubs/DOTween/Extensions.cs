@@ -32,9 +32,6 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        static Vector3 Lerp(Vector3 a, Vector3 b, float p) => new Vector3(a.x + (b.x - a.x) * p, a.y + (b.y - a.y) * p, a.z + (b.z - a.z) * p);
-        static Vector3 Add(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
-
         static Tweener F(UnityEngine.Object target, float duration, Func<float> get, Action<float> set, float end)
         {
             var tw = new Tweener(target, duration);
@@ -51,11 +48,15 @@ namespace DG.Tweening
             tw.begin = () =>
             {
                 s = get();
-                e = tw.relative ? Add(s, end) : fix != null ? fix(s, end) : end;
+                e = tw.relative ? s + end : fix != null ? fix(s, end) : end;
             };
-            tw.apply = p => set(Lerp(s, e, p));
+            tw.apply = p => set(s + (e - s) * p);
             return tw;
         }
+
+        // One axis (x when x is true, else y) of a vector value.
+        static Tweener Axis(UnityEngine.Object target, float duration, Func<Vector3> get, Action<Vector3> set, bool x, float end) =>
+            F(target, duration, () => x ? get().x : get().y, a => { var v = get(); if (x) v.x = a; else v.y = a; set(v); }, end);
 
         static Tweener Fade(UnityEngine.Object target, Func<Color> get, Action<Color> set, float end, float duration) =>
             F(target, duration, () => get().a, a => { var c = get(); c.a = a; set(c); }, end);
@@ -64,21 +65,20 @@ namespace DG.Tweening
         public static Tweener DOMove(this Transform t, Vector3 endValue, float duration, bool snapping = false) =>
             V(t, duration, () => t.position, v => t.position = v, endValue);
         public static Tweener DOMoveX(this Transform t, float endValue, float duration, bool snapping = false) =>
-            F(t, duration, () => t.position.x, x => { var v = t.position; v.x = x; t.position = v; }, endValue);
+            Axis(t, duration, () => t.position, v => t.position = v, true, endValue);
         public static Tweener DOMoveY(this Transform t, float endValue, float duration, bool snapping = false) =>
-            F(t, duration, () => t.position.y, y => { var v = t.position; v.y = y; t.position = v; }, endValue);
+            Axis(t, duration, () => t.position, v => t.position = v, false, endValue);
         public static Tweener DOLocalMove(this Transform t, Vector3 endValue, float duration, bool snapping = false) =>
             V(t, duration, () => t.localPosition, v => t.localPosition = v, endValue);
         public static Tweener DOLocalMoveX(this Transform t, float endValue, float duration, bool snapping = false) =>
-            F(t, duration, () => t.localPosition.x, x => { var v = t.localPosition; v.x = x; t.localPosition = v; }, endValue);
+            Axis(t, duration, () => t.localPosition, v => t.localPosition = v, true, endValue);
         public static Tweener DOLocalMoveY(this Transform t, float endValue, float duration, bool snapping = false) =>
-            F(t, duration, () => t.localPosition.y, y => { var v = t.localPosition; v.y = y; t.localPosition = v; }, endValue);
+            Axis(t, duration, () => t.localPosition, v => t.localPosition = v, false, endValue);
         public static Tweener DOScale(this Transform t, Vector3 endValue, float duration) =>
             V(t, duration, () => t.localScale, v => t.localScale = v, endValue);
-        public static Tweener DOScale(this Transform t, float endValue, float duration) =>
-            V(t, duration, () => t.localScale, v => t.localScale = v, new Vector3(endValue, endValue, endValue));
+        public static Tweener DOScale(this Transform t, float endValue, float duration) => t.DOScale(new Vector3(endValue, endValue, endValue), duration);
         public static Tweener DOScaleX(this Transform t, float endValue, float duration) =>
-            F(t, duration, () => t.localScale.x, x => { var v = t.localScale; v.x = x; t.localScale = v; }, endValue);
+            Axis(t, duration, () => t.localScale, v => t.localScale = v, true, endValue);
 
         // Fast turns each angle the short way; FastBeyond360 goes to the given angles as they are.
         static Vector3 Shortest(Vector3 s, Vector3 e, RotateMode mode)
@@ -117,13 +117,13 @@ namespace DG.Tweening
 
         // RectTransform
         public static Tweener DOAnchorPosX(this RectTransform t, float endValue, float duration, bool snapping = false) =>
-            F(t, duration, () => t.anchoredPosition.x, x => { var v = t.anchoredPosition; v.x = x; t.anchoredPosition = v; }, endValue);
+            Axis(t, duration, () => t.anchoredPosition, v => t.anchoredPosition = v, true, endValue);
         public static Tweener DOAnchorPosY(this RectTransform t, float endValue, float duration, bool snapping = false) =>
-            F(t, duration, () => t.anchoredPosition.y, y => { var v = t.anchoredPosition; v.y = y; t.anchoredPosition = v; }, endValue);
+            Axis(t, duration, () => t.anchoredPosition, v => t.anchoredPosition = v, false, endValue);
         public static Tweener DOAnchorPos3D(this RectTransform t, Vector3 endValue, float duration, bool snapping = false) =>
             V(t, duration, () => t.anchoredPosition3D, v => t.anchoredPosition3D = v, endValue);
         public static Tweener DOSizeDelta(this RectTransform t, Vector2 endValue, float duration, bool snapping = false) =>
-            V(t, duration, () => { var s = t.sizeDelta; return new Vector3(s.x, s.y, 0f); }, v => t.sizeDelta = new Vector2(v.x, v.y), new Vector3(endValue.x, endValue.y, 0f));
+            V(t, duration, () => t.sizeDelta, v => t.sizeDelta = v, endValue);
 
         // UI and renderers
         public static Tweener DOFade(this Graphic g, float endValue, float duration) => Fade(g, () => g.color, c => g.color = c, endValue, duration);

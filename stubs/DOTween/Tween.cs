@@ -3,15 +3,10 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace DG.Tweening.Plugins.Options
-{
-    internal static class PluginsOptionsNamespace { }
-}
-
 namespace DG.Tweening
 {
-    public enum Ease { Linear, InQuad, OutQuad, InOutQuad, InSine, OutSine, InOutSine, InQuart, OutQuart, InCirc, OutCirc, InBack, OutBack }
-    public enum LoopType { Restart, Yoyo, Incremental }
+    public enum Ease { Linear, OutQuad, OutSine, InOutSine, InQuart, OutQuart, InCirc, OutCirc, InBack, OutBack }
+    public enum LoopType { Restart, Yoyo }
     public enum RotateMode { Fast, FastBeyond360 }
     public delegate void TweenCallback();
 
@@ -93,14 +88,11 @@ namespace DG.Tweening
 
         internal float Eval(float x)
         {
-            if (curve != null && curve.length > 0) return curve.Evaluate(x);
+            if (curve != null && curve.m_keys.Length > 0) return curve.Evaluate(x);
             const float c1 = 1.70158f, c3 = c1 + 1f, hp = MathF.PI / 2f;
             switch (ease)
             {
-                case Ease.InQuad: return x * x;
                 case Ease.OutQuad: return x * (2f - x);
-                case Ease.InOutQuad: return x < 0.5f ? 2f * x * x : 1f - 2f * (1f - x) * (1f - x);
-                case Ease.InSine: return 1f - MathF.Cos(x * hp);
                 case Ease.OutSine: return MathF.Sin(x * hp);
                 case Ease.InOutSine: return (1f - MathF.Cos(MathF.PI * x)) / 2f;
                 case Ease.InQuart: return x * x * x * x;
@@ -114,7 +106,7 @@ namespace DG.Tweening
         }
     }
 
-    // A tween of one value: begin captures the start (and end, for relative tweens), apply shows progress p (0..1, more for Incremental loops).
+    // A tween of one value: begin captures the start (and end, for relative tweens), apply shows the eased progress p.
     public class Tweener : Tween
     {
         readonly UnityEngine.Object m_Target;
@@ -122,7 +114,7 @@ namespace DG.Tweening
         internal Action<float> apply;
         internal float frac;
 
-        internal Tweener(UnityEngine.Object target, float duration, Ease ease = Ease.OutQuad) : base(duration, ease) { m_Target = target; }
+        internal Tweener(UnityEngine.Object target, float duration) : base(duration, Ease.OutQuad) { m_Target = target; }
 
         internal override object Target => m_Target;
         internal override bool Alive => m_Target != null;
@@ -132,8 +124,7 @@ namespace DG.Tweening
         {
             if (!Alive) { killed = true; return; }
             this.frac = frac;
-            float e = Eval(frac);
-            apply?.Invoke(loopType == LoopType.Incremental ? loop + e : e);
+            apply?.Invoke(Eval(frac));
         }
     }
 

@@ -1,5 +1,4 @@
 // Stand-in for Unity's coroutines and yield instructions (Coroutine, WaitForSeconds, WaitForEndOfFrame, AsyncOperation, ...).
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -36,17 +35,10 @@ namespace UnityEngine
     // One frame here (no separate physics step).
     public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : YieldInstruction
-    {
-        public abstract bool keepWaiting { get; }
-        internal override bool KeepWaiting => keepWaiting;
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         bool m_done;
         public bool isDone => m_done;
-        public float progress => m_done ? 1f : 0f;
         internal void Complete() => m_done = true;
         internal override bool KeepWaiting => !m_done;
     }
@@ -83,7 +75,7 @@ namespace UnityEngine
         // Runs the coroutine up to its next yield; a yielded IEnumerator runs nested, at once.
         static void Resume(Coroutine c)
         {
-            c.m_frame = Time.frameCount;
+            c.m_frame = Time.s_frame;
             c.m_wait = null;
             while (!c.m_done)
             {
@@ -118,7 +110,7 @@ namespace UnityEngine
             {
                 if (c.m_done) continue;
                 bool eof = c.m_wait is WaitForEndOfFrame;
-                if (eof != endOfFrame || !eof && c.m_frame == Time.frameCount || Waiting(c)) continue;
+                if (eof != endOfFrame || !eof && c.m_frame == Time.s_frame || Waiting(c)) continue;
                 Resume(c);
             }
             s_all.RemoveAll(c => c.m_done);

@@ -106,8 +106,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (rt != null && GetComponent(rt) == null) AddComponent(rt);
+                if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             if (typeof(Transform).IsAssignableFrom(type))
                 return type == typeof(RectTransform) ? MakeRect() : m_transform;
             var c = (Component)Activator.CreateInstance(type, true);

@@ -7,17 +7,7 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
-
-        internal Vector2 center
-        {
-            get
-            {
-                var t = transform;
-                Vector3 p = t.position, s = t.lossyScale;
-                return new Vector2(p.x + offset.x * s.x, p.y + offset.y * s.y);
-            }
-        }
+        internal Vector2 center => transform.position;
         // half extents of a box, or the radius (x) of a circle
         internal virtual Vector2 extents => Vector2.zero;
         internal virtual bool circle => false;
@@ -31,7 +21,7 @@ namespace UnityEngine
 
     public class CircleCollider2D : Collider2D
     {
-        public float radius { get; set; } = .5f;
+        public float radius { get; } = .5f;
         internal override bool circle => true;
         internal override Vector2 extents
         {
@@ -41,7 +31,7 @@ namespace UnityEngine
 
     public class BoxCollider2D : Collider2D
     {
-        public Vector2 size { get; set; } = new Vector2(1, 1);
+        public Vector2 size { get; } = new Vector2(1, 1);
         internal override Vector2 extents
         {
             get { var s = transform.lossyScale; return new Vector2(size.x * Math.Abs(s.x) / 2, size.y * Math.Abs(s.y) / 2); }
@@ -58,7 +48,6 @@ namespace UnityEngine
             foreach (var c in Player.s_components) if (c is Collider2D col && col.m_on) list.Add(col);
             return list;
         }
-
 
         internal static bool Overlap(Collider2D a, Collider2D b)
         {
@@ -118,7 +107,7 @@ namespace UnityEngine
                 return null;
             }
         }
-        public Color backgroundColor { get; set; } = new Color(.192f, .302f, .475f, 0);
+        public Color backgroundColor { get; } = new Color(.192f, .302f, .475f, 0);
         public Vector3 ScreenToWorldPoint(Vector3 position) => new Vector3(position.x, position.y, 0);
     }
 }

@@ -36,10 +36,10 @@ namespace UnityEngine
                 foreach (var a in next) a();
                 foreach (var c in s_components.ToArray())
                     if (c is MonoBehaviour b && b.m_on && !b.m_started) { b.m_started = true; Messages.Send(b, "Start"); }
-                Behaviours("Update");
+                foreach (var c in s_components.ToArray())
+                    if (c is MonoBehaviour b && b.m_on && b.m_started) Messages.Send(b, "Update");
                 RunInvokes();
                 Coroutines.Step(false);
-                Behaviours("LateUpdate");
                 Tick?.Invoke(deltaTime);
                 Physics2D.Contacts();
                 Mouse();
@@ -90,12 +90,6 @@ namespace UnityEngine
             Application.targetFrameRate = -1;
             SceneManagement.SceneManager.Reset();
             Cleared?.Invoke();
-        }
-
-        static void Behaviours(string message)
-        {
-            foreach (var c in s_components.ToArray())
-                if (c is MonoBehaviour b && b.m_on && b.m_started) Messages.Send(b, message);
         }
 
         internal static void DestroyLater(Object o)
@@ -227,19 +221,14 @@ namespace UnityEngine
     {
         internal static double s_time;
         static float s_delta;
-        static int s_frame;
+        internal static int s_frame;
         public static float time => (float)s_time;
         public static float deltaTime => s_delta;
-        public static int frameCount => s_frame;
         internal static void Advance(float dt) { s_delta = dt; s_time += dt; s_frame++; }
         internal static void Reset() { s_time = 0; s_delta = 0; s_frame = 0; }
     }
 
-    public enum KeyCode
-    {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Mouse0 = 323
-    }
+    public enum KeyCode { Escape = 27 }
 
     public static class Input
     {
@@ -249,9 +238,7 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; set; }
         public static bool multiTouchEnabled { get; set; } = true;
-        public static bool GetMouseButton(int button) => button == 0 && s_held;
         public static bool GetMouseButtonDown(int button) => button == 0 && s_down;
-        public static bool GetMouseButtonUp(int button) => button == 0 && s_up;
         public static bool GetKeyDown(KeyCode key) => s_keys.Contains(key);
 
         // Host API: GetKeyDown(key) is true during the next frame.

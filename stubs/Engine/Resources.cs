@@ -20,8 +20,7 @@ namespace UnityEngine
         }
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(Object));
-        public static Object Load(string path, Type type)
+        static Object Load(string path, Type type)
         {
             path = Norm(path);
             for (int i = s_assets.Count - 1; i >= 0; i--)
@@ -89,8 +88,7 @@ namespace UnityEngine
                             var f = line.Split('\t');
                             if (f.Length != 3) continue;
                             string key = Uri.UnescapeDataString(f[1]), v = Uri.UnescapeDataString(f[2]);
-                            s_values[key] = f[0] == "i" ? int.Parse(v, CultureInfo.InvariantCulture)
-                                : f[0] == "f" ? float.Parse(v, CultureInfo.InvariantCulture) : (object)v;
+                            s_values[key] = f[0] == "i" ? int.Parse(v, CultureInfo.InvariantCulture) : (object)v;
                         }
                 }
                 return s_values;
@@ -98,14 +96,10 @@ namespace UnityEngine
         }
 
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static string GetString(string key) => GetString(key, "");
-        public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
+        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static void SetInt(string key, int value) => Values[key] = value;
-        public static void SetFloat(string key, float value) => Values[key] = value;
         public static void SetString(string key, string value) => Values[key] = value ?? "";
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) => Values.Remove(key);
         public static void DeleteAll() => Values.Clear();
 
         public static void Save()
@@ -113,19 +107,17 @@ namespace UnityEngine
             var sb = new StringBuilder();
             foreach (var p in Values)
             {
-                string type = p.Value is int ? "i" : p.Value is float ? "f" : "s";
-                string v = p.Value is float f ? f.ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(p.Value, CultureInfo.InvariantCulture);
-                sb.Append(type).Append('\t').Append(Uri.EscapeDataString(p.Key)).Append('\t').Append(Uri.EscapeDataString(v)).Append('\n');
+                string v = Convert.ToString(p.Value, CultureInfo.InvariantCulture);
+                sb.Append(p.Value is int ? 'i' : 's').Append('\t').Append(Uri.EscapeDataString(p.Key)).Append('\t').Append(Uri.EscapeDataString(v)).Append('\n');
             }
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
             File.WriteAllText(FilePath, sb.ToString());
         }
 
-
         internal static void Reset() => s_values = new Dictionary<string, object>();
     }
 
-    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+    public enum RuntimePlatform { Android = 11, LinuxPlayer = 13 }
 
     public static class Application
     {
@@ -135,7 +127,6 @@ namespace UnityEngine
         public static string persistentDataPath => Setting("GAME_PERSISTENT_DATA_PATH", ".persistent");
         public static string streamingAssetsPath => Setting("GAME_STREAMING_ASSETS_PATH", "StreamingAssets");
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL " + url);
-        public static void Quit() => Debug.Log("Application.Quit");
 
         static string Setting(string name, string folder)
         {
@@ -147,7 +138,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.Out.WriteLine(Text(message));
-        public static void LogWarning(object message) => Console.Out.WriteLine("Warning: " + Text(message));
         public static void LogError(object message) => Console.Out.WriteLine("Error: " + Text(message));
         static string Text(object m) => m == null ? "Null" : Convert.ToString(m, CultureInfo.InvariantCulture);
     }

@@ -9,7 +9,7 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
@@ -29,18 +29,12 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => new Scene { m_name = s_active };
 
         // Loads at the end of the current frame, or at once outside a frame.
-        public static void LoadScene(string sceneName) => Request(sceneName, null);
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             var op = new AsyncOperation();
-            Request(sceneName, op);
-            return op;
-        }
-
-        static void Request(string sceneName, AsyncOperation op)
-        {
             if (Player.s_inFrame) s_pending.Add(new KeyValuePair<string, AsyncOperation>(sceneName, op));
             else Load(sceneName, op);
+            return op;
         }
 
         internal static void Flush()
@@ -59,7 +53,7 @@ namespace UnityEngine.SceneManagement
                 if (!r.m_keep) Player.DestroyNow(r, true);
             s_active = sceneName;
             sceneLoaded?.Invoke(new Scene { m_name = sceneName }, LoadSceneMode.Single);
-            op?.Complete();
+            op.Complete();
         }
 
         internal static void Reset()

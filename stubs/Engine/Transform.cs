@@ -1,11 +1,10 @@
 // Stand-in for Unity's Transform and RectTransform: hierarchy, sibling order, positions and scales (rotation does not enter positions).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform m_parent;
         internal List<Transform> m_children = new List<Transform>();
@@ -22,13 +21,13 @@ namespace UnityEngine
         public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount => m_children.Count;
         public Transform GetChild(int index) => m_children[index];
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_parent) if (ReferenceEquals(t, p)) return true; return false; }
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, m_parent)) return;
-            if (p != null && p.IsChildOf(this)) { Debug.LogError("Cannot parent " + name + " under its own child"); return; }
+            for (var a = p; a != null; a = a.m_parent)
+                if (ReferenceEquals(a, this)) { Debug.LogError("Cannot parent " + name + " under its own child"); return; }
             Vector3 pos = position, scale = lossyScale, euler = eulerAngles;
             SetParentRaw(p);
             if (worldPositionStays)
@@ -77,8 +76,6 @@ namespace UnityEngine
             return t;
         }
 
-        public IEnumerator GetEnumerator() => m_children.ToArray().GetEnumerator();
-
         public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
         public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
         public Vector3 localEulerAngles { get { return Norm(m_localEuler); } set { m_localEuler = value; } }
@@ -115,15 +112,15 @@ namespace UnityEngine
         static Vector3 Norm(Vector3 v) => new Vector3(Norm1(v.x), Norm1(v.y), Norm1(v.z));
     }
 
-    // anchoredPosition is the local x, y; offsets follow from anchoredPosition, sizeDelta and pivot.
+    // anchoredPosition is the local x, y; offsets follow from anchoredPosition and sizeDelta (the pivot stays at the centre).
     public sealed class RectTransform : Transform
     {
-        Vector2 m_sizeDelta = new Vector2(100, 100), m_pivot = new Vector2(.5f, .5f);
+        Vector2 m_sizeDelta = new Vector2(100, 100);
 
         internal override void CopyFrom(Transform t)
         {
             base.CopyFrom(t);
-            if (t is RectTransform r) { m_sizeDelta = r.m_sizeDelta; m_pivot = r.m_pivot; }
+            if (t is RectTransform r) m_sizeDelta = r.m_sizeDelta;
         }
 
         public Vector2 anchoredPosition
@@ -133,25 +130,25 @@ namespace UnityEngine
         }
         public Vector3 anchoredPosition3D { get { return m_localPosition; } set { m_localPosition = value; } }
         public Vector2 sizeDelta { get { return m_sizeDelta; } set { m_sizeDelta = value; } }
-        public Vector2 pivot { get { return m_pivot; } set { m_pivot = value; } }
+        public Vector2 pivot => new Vector2(.5f, .5f);
         public Vector2 offsetMin
         {
-            get { return anchoredPosition - new Vector2(m_sizeDelta.x * m_pivot.x, m_sizeDelta.y * m_pivot.y); }
+            get { return anchoredPosition - new Vector2(m_sizeDelta.x / 2, m_sizeDelta.y / 2); }
             set
             {
                 var d = value - offsetMin;
                 m_sizeDelta -= d;
-                anchoredPosition += new Vector2(d.x * (1 - m_pivot.x), d.y * (1 - m_pivot.y));
+                anchoredPosition += new Vector2(d.x / 2, d.y / 2);
             }
         }
         public Vector2 offsetMax
         {
-            get { return anchoredPosition + new Vector2(m_sizeDelta.x * (1 - m_pivot.x), m_sizeDelta.y * (1 - m_pivot.y)); }
+            get { return anchoredPosition + new Vector2(m_sizeDelta.x / 2, m_sizeDelta.y / 2); }
             set
             {
                 var d = value - offsetMax;
                 m_sizeDelta += d;
-                anchoredPosition += new Vector2(d.x * m_pivot.x, d.y * m_pivot.y);
+                anchoredPosition += new Vector2(d.x / 2, d.y / 2);
             }
         }
     }

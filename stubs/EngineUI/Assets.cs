@@ -1,12 +1,11 @@
 // Stand-in for Unity's asset types: Texture / Texture2D, Sprite, Material, AudioClip, TextAsset, AnimationCurve.
 using System;
-using System.Collections.Generic;
 using System.Text;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
+    public enum FilterMode { Bilinear = 1 }
+    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
 
     public class Texture : Object
@@ -40,34 +39,24 @@ namespace UnityEngine
 
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }  // in pixels from the rect's bottom left, as in Unity
-        public float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f,
             uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight)
         {
             if (texture == null) throw new ArgumentNullException(nameof(texture));
-            return new Sprite
-            {
-                texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-            };
+            return new Sprite { texture = texture, rect = rect };
         }
     }
 
     public class Material : Object
     {
-        Dictionary<string, float> m_floats = new Dictionary<string, float>();
-
         public Material() { }
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { m_floats = new Dictionary<string, float>(source.m_floats); mainTexture = source.mainTexture; shader = source.shader; name = source.name; }
-
-        public Shader shader { get; set; }
+        public Material(Shader shader) { }
+        public Material(Material source) { mainTexture = source.mainTexture; name = source.name; }
 
         public Texture mainTexture { get; set; }
-        public void SetFloat(string name, float value) => m_floats[name] = value;
-        public float GetFloat(string name) => m_floats.TryGetValue(name, out var v) ? v : 0f;
+        // Nothing is drawn: shader values are not kept.
+        public void SetFloat(string name, float value) { }
     }
 
     // Shaders are not compiled here: Find answers one carrying the name.
@@ -80,26 +69,20 @@ namespace UnityEngine
     {
         AudioClip() { }
 
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
-        public float length => frequency > 0 ? (float)samples / frequency : 0f;
+        public float length { get; private set; }
 
         // Unity's signature; the clip is silent (no sample data is kept).
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            return new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
         }
     }
 
     public class TextAsset : Object
     {
-        readonly string m_text;
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { m_text = text ?? ""; }
-        public string text => m_text;
-        public byte[] bytes => Encoding.UTF8.GetBytes(m_text);
-        public override string ToString() => m_text;
+        public TextAsset(string text) { this.text = text ?? ""; }
+        public string text { get; }
+        public override string ToString() => text;
     }
 
     public struct Keyframe
@@ -112,16 +95,13 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
-        Keyframe[] m_keys;
+        internal Keyframe[] m_keys;
 
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-        public Keyframe[] keys
+        public AnimationCurve(params Keyframe[] keys)
         {
-            get { return (Keyframe[])m_keys.Clone(); }
-            set { m_keys = (Keyframe[])(value ?? new Keyframe[0]).Clone(); Array.Sort(m_keys, (a, b) => a.time.CompareTo(b.time)); }
+            m_keys = (Keyframe[])(keys ?? new Keyframe[0]).Clone();
+            Array.Sort(m_keys, (a, b) => a.time.CompareTo(b.time));
         }
-        public int length => m_keys.Length;
 
         public float Evaluate(float time)
         {

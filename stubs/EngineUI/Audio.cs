@@ -8,15 +8,14 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public float volume { get { return m_volume; } set { m_volume = Mathf.Clamp01(value); } }
 
         // Playing from Play until the clip's length has passed (forever when looping); a disabled source is silent.
-        public bool isPlaying => m_playing && clip != null && isActiveAndEnabled && (loop || Time.time - m_start < clip.length);
+        public bool isPlaying => m_playing && clip != null && m_on && (loop || Time.time - m_start < clip.length);
 
         public void Play()
         {
-            if (!isActiveAndEnabled) { Debug.Log("Can not play a disabled audio source"); return; }
+            if (!m_on) { Debug.Log("Can not play a disabled audio source"); return; }
             m_playing = true;
             m_start = Time.time;
         }

@@ -3,16 +3,7 @@ namespace UnityEngine.EventSystems
 {
     public class PointerEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-
-        public Vector2 position, delta, pressPosition;
-        public InputButton button;
-        public int pointerId;
-        public int clickCount;
-        public bool dragging;
-
-        public PointerEventData() { }
-        public PointerEventData(object eventSystem) { }
+        public Vector2 position;
     }
 
     public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }

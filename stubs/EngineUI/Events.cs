@@ -13,7 +13,6 @@ namespace UnityEngine.Events
         internal List<Delegate> m_calls = new List<Delegate>();
 
         internal void Add(Delegate call) { if (call != null) m_calls.Add(call); }
-        internal void Remove(Delegate call) { int i = m_calls.LastIndexOf(call); if (i >= 0) m_calls.RemoveAt(i); }
         internal Delegate[] Calls => m_calls.ToArray();
         public void RemoveAllListeners() => m_calls.Clear();
     }
@@ -22,7 +21,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke() { foreach (var c in Calls) ((UnityAction)c)(); }
     }
 
@@ -30,7 +28,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0) { foreach (var c in Calls) ((UnityAction<T0>)c)(arg0); }
     }
 }

@@ -9,76 +9,51 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : MonoBehaviour
     {
-        Color m_Color = Color.white;
-        bool m_RaycastTarget = true;
-
-        public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-        public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
+        public Color color { get; set; } = Color.white;
+        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
-
-        public virtual void SetNativeSize() { }
-
-        internal void SetSize(float w, float h) { var rt = rectTransform; if (rt != null) rt.sizeDelta = new Vector2(w, h); }
     }
 
-    public abstract class MaskableGraphic : Graphic
+    public class Image : Graphic
     {
-        public bool maskable = true;
-    }
-
-    public class Image : MaskableGraphic
-    {
-        Sprite m_Sprite;
         float m_FillAmount = 1f;
 
-        public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
+        public Sprite sprite { get; set; }
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
         // Canvas and sprite both at 100 pixels per unit: the sprite's size in pixels, 0 without a sprite.
-        public float preferredWidth => m_Sprite != null ? m_Sprite.rect.width : 0f;
-        public float preferredHeight => m_Sprite != null ? m_Sprite.rect.height : 0f;
+        public float preferredWidth => sprite != null ? sprite.rect.width : 0f;
 
-        public override void SetNativeSize() { if (m_Sprite != null) SetSize(m_Sprite.rect.width, m_Sprite.rect.height); }
+        public void SetNativeSize() { if (sprite != null) rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height); }
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
-        Texture m_Texture;
-
-        public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
-
-        public override void SetNativeSize() { if (m_Texture != null) SetSize(m_Texture.width, m_Texture.height); }
+        public Texture texture { get; set; }
     }
 
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         string m_Text = "";
-        int m_FontSize = 14;
 
-        public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
-        public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
+        public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+        public int fontSize { get; set; } = 14;
     }
 
     public class Selectable : MonoBehaviour
     {
-        bool m_Interactable = true;
-
-        public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-        public virtual bool IsInteractable() => m_Interactable;
+        public bool interactable { get; set; } = true;
 
         // What the event system checks before a click counts.
-        internal bool Clickable(PointerEventData e) =>
-            isActiveAndEnabled && IsInteractable() && (e == null || e.button == PointerEventData.InputButton.Left);
+        internal bool Clickable => m_on && interactable;
     }
 
     public class Button : Selectable, IPointerClickHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
 
-        ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
-
-        public virtual void OnPointerClick(PointerEventData eventData) { if (Clickable(eventData)) m_OnClick.Invoke(); }
+        public void OnPointerClick(PointerEventData eventData) { if (Clickable) onClick.Invoke(); }
     }
 
     public class Toggle : Selectable, IPointerClickHandler
@@ -96,64 +71,48 @@ namespace UnityEngine.UI
             {
                 if (m_Group != null) m_Group.Unregister(this);
                 m_Group = value;
-                if (value != null && isActiveAndEnabled) { value.Register(this); if (m_IsOn) value.NotifyOn(this, true); }
+                if (value != null && m_on) value.Register(this);
             }
         }
 
         // Setting it raises onValueChanged only when the value changes. In an active group: turning on turns the
-        // others off; the last one on stays on unless the group allows all off.
-        public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+        // others off; the last one on stays on unless the group turns them all off.
+        public bool isOn { get { return m_IsOn; } set { Set(value, false); } }
 
-        void Set(bool value, bool notify)
+        internal void Set(bool value, bool allOff)
         {
             if (m_IsOn == value) return;
-            bool grouped = m_Group != null && m_Group.isActiveAndEnabled && isActiveAndEnabled;
-            if (grouped && !value && !m_Group.allowSwitchOff && !m_Group.AnyOnBut(this)) return;
+            bool grouped = m_Group != null && m_Group.m_on && m_on;
+            if (grouped && !value && !allOff && !m_Group.AnyOnBut(this)) return;
             m_IsOn = value;
-            if (grouped && value) m_Group.NotifyOn(this, notify);
-            if (notify) onValueChanged.Invoke(m_IsOn);
+            if (grouped && value) m_Group.NotifyOn(this);
+            onValueChanged.Invoke(m_IsOn);
         }
 
-        public virtual void OnPointerClick(PointerEventData eventData) { if (Clickable(eventData)) isOn = !isOn; }
+        public void OnPointerClick(PointerEventData eventData) { if (Clickable) isOn = !isOn; }
 
-        void OnEnable() { if (m_Group != null) { m_Group.Register(this); if (m_IsOn) m_Group.NotifyOn(this, true); } }
+        void OnEnable() { if (m_Group != null) m_Group.Register(this); }
         void OnDisable() { if (m_Group != null) m_Group.Unregister(this); }
     }
 
     public class ToggleGroup : MonoBehaviour
     {
-        public bool allowSwitchOff;
         List<Toggle> m_Toggles = new List<Toggle>();
 
         // Registered toggles that still point at this group (a copy made by Instantiate re-registers its own).
         List<Toggle> Members => m_Toggles.FindAll(x => x && x.group == this);
-        internal void Register(Toggle t) { if (!m_Toggles.Contains(t)) m_Toggles.Add(t); }
+        // A toggle joining on turns the others off.
+        internal void Register(Toggle t) { if (!m_Toggles.Contains(t)) m_Toggles.Add(t); if (t.isOn) NotifyOn(t); }
         internal void Unregister(Toggle t) => m_Toggles.Remove(t);
         internal bool AnyOnBut(Toggle t) => Members.Exists(x => x != t && x.isOn);
-        internal void NotifyOn(Toggle on, bool notify)
-        {
-            foreach (var t in Members)
-                if (t != on) { if (notify) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-        }
+        internal void NotifyOn(Toggle on) { foreach (var t in Members) if (t != on) t.Set(false, true); }
 
-        public bool AnyTogglesOn() => Members.Exists(x => x.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => Members.FindAll(x => x.isOn);
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool keep = allowSwitchOff;
-            allowSwitchOff = true;
-            try { NotifyOn(null, sendCallback); }
-            finally { allowSwitchOff = keep; }
-        }
+        public void SetAllTogglesOff() => NotifyOn(null);
     }
 
     // Scroll positions only (no content layout): 0 = left / bottom, 1 = right / top; a fresh one shows the top left.
     public class ScrollRect : MonoBehaviour
     {
-        public RectTransform content;
-        public bool horizontal = true, vertical = true;
         float m_Horizontal, m_Vertical = 1f;
 
         public float horizontalNormalizedPosition { get { return m_Horizontal; } set { m_Horizontal = Mathf.Clamp01(value); } }

@@ -4,9 +4,7 @@ using UnityEngine;
 
 public class PluginManager
 {
-    static PluginManager s_Instance;
-    static PluginManager() { Player.Cleared += () => s_Instance = null; }
-    public static PluginManager Instance => s_Instance ?? (s_Instance = new PluginManager());
+    public static PluginManager Instance => Fresh<PluginManager>.Instance;
 
     public bool IsAdRemovedByIAP { get; set; }
     public AdsPlugin adsPlugin { get; } = new AdsPlugin();
@@ -42,25 +40,30 @@ public class InternalSdk
     public void rateUs() => Debug.Log("InternalSdk.rateUs");
 }
 
-public enum AdType { Interstitial, RewardedVideo }
+public enum AdType { Interstitial }
 
 public class AdsManager
 {
-    static AdsManager s_Instance;
-    static AdsManager() { Player.Cleared += () => s_Instance = null; }
-    public static AdsManager Instance => s_Instance ?? (s_Instance = new AdsManager());
+    public static AdsManager Instance => Fresh<AdsManager>.Instance;
     public void ShowAds(AdType type) => Debug.Log("AdsManager.ShowAds " + type);
 }
 
 public class ModuleManager
 {
-    static ModuleManager s_Instance;
-    static ModuleManager() { Player.Cleared += () => s_Instance = null; }
-    public static ModuleManager Instance => s_Instance ?? (s_Instance = new ModuleManager());
+    public static ModuleManager Instance => Fresh<ModuleManager>.Instance;
     public void EnterModule(string module, bool showAds) => Debug.Log("ModuleManager.EnterModule " + module + " " + showAds);
 }
 
 public static class AndroidHelper
 {
-    public static AndroidJavaObject getIapManagerAndroidObject() => new AndroidJavaObject("com.iap.IapManager");
+    // com.iap.IapManager on Android
+    public static AndroidJavaObject getIapManagerAndroidObject() => new AndroidJavaObject();
+}
+
+// A lazily made instance, made anew after Player.Reset.
+static class Fresh<T> where T : class, new()
+{
+    static T s_Instance;
+    static Fresh() { Player.Cleared += () => s_Instance = null; }
+    internal static T Instance => s_Instance ?? (s_Instance = new T());
 }
