@@ -12,7 +12,7 @@ public class CollisionTriggerTool : MonoBehaviour
     public Collider2D[] targets;
     // looped while the tool is over a target
     public string dragSound;
-    // progress bar shown when a drag starts (directly when set, else through the progress event)
+    // progress bar shown when a drag starts (on progress when set, else on the indicator under "Canvas")
     public string progressKey;
     public ProgressIndicator progress;
     public CollisionTriggerToolEvent onHover = new CollisionTriggerToolEvent();
@@ -84,8 +84,12 @@ public class CollisionTriggerTool : MonoBehaviour
     internal void OnDragBegin()
     {
         if (string.IsNullOrEmpty(progressKey)) return;
+        if (progress == null)
+        {
+            GameObject canvas = GameObject.Find("Canvas");
+            if (canvas != null) progress = canvas.GetComponentInChildren<ProgressIndicator>(true);
+        }
         if (progress != null) progress.showProgress(progressKey);
-        else Messenger.DispatchEvent<string>(ProgressIndicator.EVENT_SHOW_PROGRESS, progressKey);
     }
 
     internal void OnDragMove()

@@ -9,6 +9,8 @@ public class GamePageManager : BasePageManager
     public ParticleSystem levelfinishParticle;
     public ParticleSystem quanpingParticle;
     public ParticleSystem quanpingsmallParticle;
+    // praise voices, one picked at random
+    public string[] praiseSounds = { "Vo/good_choice" };
 
     private float m_lastPraiseTime = -100f;
     private bool m_loadingRemoved;
@@ -99,6 +101,6 @@ public class GamePageManager : BasePageManager
     public void PlayRandomSoundImmediately()
     {
         m_lastPraiseTime = Time.time;
-        AudioManager.Instance.PlaySoundEffect("Vo/good_choice");
+        AudioManager.Instance.PlaySoundEffect(praiseSounds[UnityEngine.Random.Range(0, praiseSounds.Length)]);
     }
 }

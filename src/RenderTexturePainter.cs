@@ -4,6 +4,9 @@ using UnityEngine;
 public class RenderTexturePainter : MonoBehaviour
 {
     public Material canvasMat;
+    // brush colour, and brush radius in canvas pixels
+    public Color brushColor = new Color(1f, 0f, 0f, 1f);
+    public int brushSize = 12;
 
     public bool isInited { get; private set; }
     public bool isPainted { get; private set; }
@@ -27,5 +30,26 @@ public class RenderTexturePainter : MonoBehaviour
     {
         if (!isInited) Init();
         isPainted = true;
+        Paint(UGUIDrag.PointerWorld(Input.mousePosition));
+    }
+
+    // a round dab at a world point, the collider's area mapped onto the canvas texture
+    private void Paint(Vector3 world)
+    {
+        BoxCollider2D box = GetComponent<BoxCollider2D>();
+        if (box == null) return;
+        Texture2D tex = (Texture2D)canvasMat.mainTexture;
+        Vector3 scale = transform.lossyScale;
+        int cx = (int)(((world.x - transform.position.x) / (box.size.x * scale.x) + 0.5f) * tex.width);
+        int cy = (int)(((world.y - transform.position.y) / (box.size.y * scale.y) + 0.5f) * tex.height);
+        for (int x = Mathf.Max(cx - brushSize, 0); x <= Mathf.Min(cx + brushSize, tex.width - 1); x++)
+        {
+            for (int y = Mathf.Max(cy - brushSize, 0); y <= Mathf.Min(cy + brushSize, tex.height - 1); y++)
+            {
+                if ((x - cx) * (x - cx) + (y - cy) * (y - cy) <= brushSize * brushSize)
+                    tex.SetPixel(x, y, brushColor);
+            }
+        }
+        tex.Apply();
     }
 }

@@ -1,13 +1,13 @@
 using UnityEngine;
 using UnityEngine.Events;
 
-// A world sprite button: a tap on its Collider2D raises onClick.
+// A world sprite button: a tap on its Collider2D raises onClick while it is enabled.
 public class SpriteTouch : MonoBehaviour
 {
     public UnityEvent onClick = new UnityEvent();
 
     void OnMouseUpAsButton()
     {
-        onClick.Invoke();
+        if (enabled) onClick.Invoke();
     }
 }

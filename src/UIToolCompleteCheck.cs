@@ -18,6 +18,11 @@ public class UIToolCompleteCheck : MonoBehaviour, IPointerClickHandler
         get { return clickTool && touchEnable && !Complete; }
     }
 
+    void Start()
+    {
+        RefreshLook();
+    }
+
     public void SetTouchEnable(bool enable = true)
     {
         touchEnable = enable;

@@ -175,6 +175,7 @@ public class Level2Tests : GameTest
         g.startStory.SkipAll();
         Player.Run(1.5f);
         Assert.True(g.gaming.gameObject.activeSelf && ui.firstBar.gameObject.activeSelf);
+        Assert.All(g.tools.Skip(first + 1), t => Assert.NotEqual(Color.white, t.GetComponent<Image>().color));
         for (int i = 0; i < first; i++) g.tools[i].gameObject.SendMessage("OnComplete");
         return g;
     }
@@ -195,6 +196,7 @@ public class Level2Tests : GameTest
         p.OnClickDone();
         Done(g.tools, 0);
         Assert.Same(painted, g.menuPainter.canvasMat.mainTexture);
+        Assert.Equal(p.menuPaint.brushColor, ((Texture2D)painted).GetPixel(256, 256));
         Assert.Same(p.patterns[1], g.menuPattern.sprite);
         var copy = g.menuContainer.GetChild(0).GetChild(0);
         Assert.Equal(0.5f, copy.localPosition.x, 3);

@@ -191,7 +191,9 @@ public class Level3Tests : GameTest
 
     void Pestle()
     {
+        v.progress.gameObject.SetActive(false); // as the can's bar leaves it once filled
         Drag(v.tools[2], mortar.position, 210);
+        Assert.True(v.progress.gameObject.activeSelf);
         Player.Run(2.5f);
         v.clicker.onClick.Invoke();
         Done(v.tools, 2);

@@ -64,7 +64,11 @@ public class LockTests : GameTest
         c.lockType = (dynamic)Enum.ToObject(c.lockType.GetType(), video ? 1 : 2);
         c.lockIcon = Make("lock", c.transform);
         c.transform.position = new Vector3(3 * m_x++, 0, 0);
-        if (kind == typeof(SpriteTouchLock)) c.gameObject.AddComponent<BoxCollider2D>();
+        if (kind == typeof(SpriteTouchLock))
+        {
+            c.gameObject.AddComponent<BoxCollider2D>();
+            ((GameObject)c.gameObject).AddComponent<SpriteTouch>().onClick.AddListener(() => Debug.Log("sprite action " + id));
+        }
         return c;
     }
 
@@ -229,6 +233,7 @@ public class LockTests : GameTest
         PlayerPrefs.SetString("v3", DateTime.Now.AddHours(-25).Ticks.ToString());
         Player.Frame();
         Touch(a);
+        Assert.DoesNotContain("sprite action", Log);
         var shop = Find<IapPopUp>();
         Assert.True(shop.videoButton.activeSelf);
         shop.OnClickVideo();

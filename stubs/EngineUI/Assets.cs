@@ -21,6 +21,16 @@ namespace UnityEngine
     {
         public Texture2D(int width, int height) { m_width = width; m_height = height; }
 
+        // Pixels live only here (clear until set); nothing is uploaded, so Apply has no work.
+        Color[] m_pixels;
+        public Color GetPixel(int x, int y) => m_pixels == null ? Color.clear : m_pixels[y * m_width + x];
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (m_pixels == null) m_pixels = new Color[m_width * m_height];
+            m_pixels[y * m_width + x] = color;
+        }
+        public void Apply() { }
+
         // Size from a PNG's IHDR chunk; data that is no PNG gives Unity's 8x8 placeholder.
         internal static Texture2D FromImage(byte[] data)
         {
