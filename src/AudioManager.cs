@@ -23,6 +23,8 @@ public class AudioManager : MonoBehaviour
 
     private float m_bgMusicVolume = 1f;
     private readonly Dictionary<string, AudioSource> m_music = new Dictionary<string, AudioSource>();
+    // each music's own volume, before the music volume setting
+    private readonly Dictionary<AudioSource, float> m_musicVolume = new Dictionary<AudioSource, float>();
     private readonly Dictionary<AudioSource, string> m_effects = new Dictionary<AudioSource, string>();
 
     public float bgMusicVolume
@@ -31,7 +33,7 @@ public class AudioManager : MonoBehaviour
         set
         {
             m_bgMusicVolume = value;
-            foreach (var src in m_music.Values) src.volume = value;
+            foreach (var pair in m_musicVolume) pair.Key.volume = pair.Value * value;
         }
     }
 
@@ -52,6 +54,7 @@ public class AudioManager : MonoBehaviour
         if (!m_music.TryGetValue(path, out src)) m_music[path] = src = gameObject.AddComponent<AudioSource>();
         src.clip = clip;
         src.loop = loop;
+        m_musicVolume[src] = volume;
         src.volume = volume * m_bgMusicVolume;
         src.Play();
     }

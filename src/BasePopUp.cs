@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
@@ -133,5 +134,9 @@ public class BasePopUp : MonoBehaviour
     protected virtual void OnDestroy()
     {
         Messenger.RemoveListener("event_unlock_content", OnUnlockContents);
+        // the textures read here from StreamingAssets go with the popup (Resources assets stay)
+        foreach (var asset in preLoadTextures)
+            if (asset.path != null && loadedTexture2D.ContainsKey(asset.path) && !preLoadTextures.Any(a => a.path == asset.path && a.folder == BasePageManager.AssetPath.Resources))
+                Destroy(loadedTexture2D[asset.path]);
     }
 }

@@ -48,6 +48,8 @@ public static class BlockLayer
         var rt = go.transform as RectTransform;
         if (rt != null)
         {
+            rt.anchorMin = Vector2.zero;
+            rt.anchorMax = Vector2.one;
             rt.offsetMin = Vector2.zero;
             rt.offsetMax = Vector2.zero;
         }

@@ -98,6 +98,7 @@ public class BottomText : MonoBehaviour
         {
             _cacheText = text.Substring(100, text.Length - 100);
             animationTime = time / text.Length * 100;
+            text = text.Substring(0, 100);
         }else
         {
             animationTime = time;
@@ -133,8 +134,9 @@ public class BottomText : MonoBehaviour
         {
             if (_cacheText.Length != 0)
             {
-                ShowText(_cacheText, time - animationTime);
+                string nextText = _cacheText;
                 _cacheText = string.Empty;
+                ShowText(nextText, time - animationTime);
             }
             else if (_btnNextImage != null)
             {
@@ -163,6 +165,7 @@ public class BottomText : MonoBehaviour
         {
             _cacheText = text.Substring(100, text.Length - 100);
             animationTime = time / text.Length * 100;
+            text = text.Substring(0, 100);
         }
         else
         {
@@ -199,8 +202,9 @@ public class BottomText : MonoBehaviour
         {
             if (_cacheText.Length != 0)
             {
-                ShowText(_cacheText, time - animationTime);
+                string nextText = _cacheText;
                 _cacheText = string.Empty;
+                ShowText(nextText, time - animationTime);
             }
             else if (_btnNextImage != null)
             {

@@ -5,7 +5,7 @@ public class DraggableObjectScene : MonoBehaviour, IDragHandler, IPointerDownHan
 {
     public void OnDrag(PointerEventData eventData)
     {
-        this.GetComponent<RectTransform>().pivot.Set(0, 0);
+        this.GetComponent<RectTransform>().pivot = Vector2.zero;
         this.transform.position = Input.mousePosition;
     }
 

@@ -85,6 +85,13 @@ public class PresentPopupController : BasePopUp
             indexes.RemoveAt(x);
         }
 
+        if (_datas.Count == 0)
+        {
+            AllPresentGot = true;
+            OnClickClose();
+            return;
+        }
+
         if (_datas.Count < 6 && _datas.Count > 0)
         {
             StartCoroutine(ShowRewardDirect(_datas));
@@ -106,7 +113,7 @@ public class PresentPopupController : BasePopUp
                 }));
         }
 
-        _rewardIndex = UnityEngine.Random.Range(0, 5);
+        _rewardIndex = UnityEngine.Random.Range(0, 6);
         UnlockManager.instance.SaveById(_datas[datao[_rewardIndex]].id);
     }
 
@@ -118,7 +125,7 @@ public class PresentPopupController : BasePopUp
         }
 
         ShowRewardAnimation();
-        _rewardIndex = UnityEngine.Random.Range(0, datas.Count - 1);
+        _rewardIndex = UnityEngine.Random.Range(0, datas.Count);
         var data = _datas[_rewardIndex];
         UnlockManager.instance.SaveById(data.id);
         var url = "Reward/" + data.img + ".png";

@@ -118,7 +118,7 @@ public class ProgressIndicator : MonoBehaviour
     {
         background.transform.DOKill();
         background.transform.localScale = Vector3.one;
-        background.transform.DOScale(Vector3.zero, 0.3f).SetEase(Ease.InBack).OnComplete(delegate { mark.gameObject.SetActive(false); background.gameObject.SetActive(false); gameObject.SetActive(false); });
+        background.transform.DOScale(Vector3.zero, 0.3f).SetEase(Ease.InBack).OnComplete(delegate { if (mark != null) { mark.gameObject.SetActive(false); } background.gameObject.SetActive(false); gameObject.SetActive(false); });
     }
 
     public void setProgress(string key, float percent)
@@ -132,6 +132,7 @@ public class ProgressIndicator : MonoBehaviour
         if (m_currentProgressKey != key)
         {
             swithProgress(key, percent);
+            progressDic[key] = percent;
         }
         else
         {
@@ -144,7 +145,7 @@ public class ProgressIndicator : MonoBehaviour
 
     }
 
-    private void OnEnable()
+    private void Awake()
     {
         Messenger.AddListener<string>(EVENT_SHOW_PROGRESS, showProgress);
         Messenger.AddListener(EVENT_HIDE_PROGRESS, hideProgress);
@@ -152,7 +153,7 @@ public class ProgressIndicator : MonoBehaviour
         Messenger.AddListener<string>(EVENT_RESET_PROGRESS, resetProgress);
     }
 
-    private void OnDisable()
+    private void OnDestroy()
     {
         Messenger.RemoveListener<string>(EVENT_SHOW_PROGRESS, showProgress);
         Messenger.RemoveListener(EVENT_HIDE_PROGRESS, hideProgress);

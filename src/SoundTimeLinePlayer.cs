@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class SoundTimeLinePlayer : MonoBehaviour
 {
@@ -59,7 +60,7 @@ public class SoundTimeLinePlayer : MonoBehaviour
         {
             List<string> d = datas[i];
             var data = new TimeLineData();
-            data.timeLine = float.Parse(d[0]);
+            data.timeLine = float.Parse(d[0], CultureInfo.InvariantCulture);
             data.filePath = d[1];
             data.text = d[2];
 

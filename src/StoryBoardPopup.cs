@@ -44,6 +44,10 @@ public class StoryBoardPopup : BasePopUp
             StartCoroutine(
                 SpriteLoader.LoadTexture(SpriteLoader.ResourceType.StreamingAssets, bgUrl, (Texture2D tex) => { bg.texture = tex; }));
         }
+        if (loadedTexture2D.ContainsKey(txtInfoUrl))
+        {
+            txtInfo.texture = loadedTexture2D[txtInfoUrl];
+        }
 
         base.OnStart();
     }

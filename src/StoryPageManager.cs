@@ -128,7 +128,7 @@ public class StoryPageManager : GamePageManager
 
         if (www.isDone)
         {
-            if (sr != null && sr.texture != null)
+            if (sr != null && sr.texture != null && string.IsNullOrEmpty(www.error))
             {
                 DestroyImmediate(sr.texture);
             }

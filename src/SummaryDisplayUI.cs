@@ -37,7 +37,7 @@ public class SummaryDisplayUI : MonoBehaviour
 
     public void Skip()
     {
-        StopCoroutine (StartText());
+        StopAllCoroutines ();
         AudioManager.Instance.StopMusicByPath (typeSoundPath);
         AudioManager.Instance.StopSoundEffect (_currentSoundName);
         OnFinished = null;

@@ -37,9 +37,9 @@ public class UGUIRotater : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         if (delta < -180f) delta += 360f;
         m_lastAngle = a;
         transform.localEulerAngles = transform.localEulerAngles + new Vector3(0f, 0f, delta);
-        m_turned += Mathf.Abs(delta);
-        Messenger.DispatchEvent<string, float>(ProgressIndicator.EVENT_SET_PROGRESS, "MachineCoffee", Mathf.Min(1f, m_turned / TargetAngle));
-        if (m_turned >= TargetAngle)
+        m_turned += delta;
+        Messenger.DispatchEvent<string, float>(ProgressIndicator.EVENT_SET_PROGRESS, "MachineCoffee", Mathf.Min(1f, Mathf.Abs(m_turned) / TargetAngle));
+        if (Mathf.Abs(m_turned) >= TargetAngle)
         {
             m_done = true;
             onComplete.Invoke();

@@ -54,5 +54,6 @@ public class UITouchScale : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         q.Append(transform.DOScale(s * 1.2f, 0.2f).SetEase(Ease.OutSine));
         q.Append(transform.DOScale(s, 0.3f).SetEase(Ease.OutBack));
         q.SetLoops(2, LoopType.Restart);
+        q.SetTarget(transform);
     }
 }

@@ -184,6 +184,18 @@ public class LockTests : GameTest
     }
 
     [Fact]
+    public void Present_none_left_marks_all_given_and_loads_map()
+    {
+        Presents(1);
+        UnlockManager.instance.SaveById("present0");
+        BasePopUp.Show<PresentPopupController>("PresentPopup");
+        Player.Run(1);
+        Assert.True(PresentPopupController.AllPresentGot);
+        Player.Run(1);
+        Assert.Equal("MapPage", Scene);
+    }
+
+    [Fact]
     public void Present_close_loads_map()
     {
         Presents(6);

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Spine.Unity;
 using UnityEngine;
@@ -92,6 +94,29 @@ public class StoryTests : GameTest
         Assert.Equal(-1f, b.bgImage.rectTransform.localScale.x);
     }
 
+    // over 100 characters, the text is typed a hundred characters a page
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void BottomText_long_text_typed_in_pages_of_a_hundred(bool delayed)
+    {
+        Page();
+        Player.Frame();
+        var text = string.Concat(Enumerable.Range(0, 250).Select(i => (char)(0x4E00 + i)));
+        if (delayed) b.ShowText(text, 5f, 0.5f); else b.ShowText(text, 5f);
+        var pages = new List<string> { "" };
+        for (int i = 0; i < 600; i++)
+        {
+            Player.Frame();
+            string t = b.bottomText.text;
+            if (t.StartsWith(pages[pages.Count - 1])) pages[pages.Count - 1] = t; else pages.Add(t);
+        }
+        // pages start at characters 0, 100 and 200, none longer than 100, the last ends the text
+        Assert.Equal(new[] { 0, 100, 200 }, pages.Select(p => text.IndexOf(p[0])));
+        Assert.All(pages, p => Assert.InRange(p.Length, 1, 100));
+        Assert.Equal(text.Substring(200), pages[2]);
+    }
+
     [Fact]
     public void SkipAll_ends_story_at_once_and_stops_voice()
     {
@@ -148,21 +173,28 @@ public class StoryTests : GameTest
     }
 
     [Fact]
-    public void StoryBoard_shows_picture_plays_sound_and_closes_after_its_time()
+    public void StoryBoard_shows_picture_and_text_plays_sound_and_closes_after_its_time_freeing_what_it_read()
     {
         Make("Canvas");
         var pic = new Texture2D(3, 2);
         Resources.Add("StoryBoard/p1", pic);
+        var dir = Path.Combine(Application.streamingAssetsPath, "StoryBoard");
+        Directory.CreateDirectory(dir);
+        File.WriteAllBytes(Path.Combine(dir, "t1"), new byte[0]);
         var sound = Clip("Sounds/board", 10);
         Prefab("StoryBoardPopup", go => Wire(go.AddComponent<StoryBoardPopup>()).preLoadTextures = new[] {
             new BasePageManager.Asset { path = "StoryBoard/p1", folder = BasePageManager.AssetPath.Resources } });
         var popup = StoryBoardPopup.ShowStoyBoard("StoryBoard/p1", "StoryBoard/t1", "Sounds/board", 2f);
         Player.Run(1f);
         Assert.Same(pic, popup.bg.texture);
+        var info = popup.txtInfo.texture;
+        Assert.NotNull(info);
         Assert.True(Sounding(sound));
         Player.Run(2f);
         Assert.True(popup == null);
         Assert.False(Sounding(sound));
+        Assert.True(info == null);
+        Assert.True(pic != null);
     }
 
     ProgressIndicator Indicator()
@@ -182,7 +214,7 @@ public class StoryTests : GameTest
     }
 
     [Fact]
-    public void Progress_shows_fills_gradually_never_back_resets_and_hides()
+    public void Progress_shows_fills_gradually_never_back_resets_hides_and_shows_again()
     {
         var p = Indicator();
         Send(ProgressIndicator.EVENT_SHOW_PROGRESS, "k");
@@ -205,6 +237,8 @@ public class StoryTests : GameTest
         Send(ProgressIndicator.EVENT_HIDE_PROGRESS, null);
         Player.Run(0.5f);
         Assert.False(p.gameObject.activeSelf);
+        Send(ProgressIndicator.EVENT_SHOW_PROGRESS, "k");
+        Assert.True(p.gameObject.activeSelf);
     }
 
     [Fact]

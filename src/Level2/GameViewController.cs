@@ -584,7 +584,7 @@ namespace Level2
             tool.SetDragEnable(false);
             
             Transform potLid = tool.currentCollider.transform.parent.Find("potLid");
-            tool.transform.DOMove(potLid.position, 0.3f).SetRelative().OnComplete(() =>
+            tool.transform.DOMove(potLid.position - tool.drager.triggerPos.position, 0.3f).SetRelative().OnComplete(() =>
             {
                 tool.RemoveCurrentCollider();
                 Destroy(tool.gameObject);
@@ -772,7 +772,7 @@ namespace Level2
                 {
                     teaCupFrames.transform.parent.Find("Particle").gameObject.SetActive(false);
                     cupAudio.gameObject.SetActive(false);
-                    PlaySmallParticle(coffeeCup.transform.position);
+                    PlaySmallParticle(teaCup.transform.position);
 
                     teaPotTool.DOAnchorPosX(600, 0.7f).SetEase(Ease.InCirc).OnComplete(() =>
                     {

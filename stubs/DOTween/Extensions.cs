@@ -16,6 +16,7 @@ namespace DG.Tweening
             return t;
         }
         public static T SetRelative<T>(this T t) where T : Tween { if (t != null) t.relative = true; return t; }
+        public static T SetTarget<T>(this T t, object target) where T : Tween { if (t != null) t.target = target; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onComplete = action; return t; }
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onStart = action; return t; }
         public static Sequence Append(this Sequence s, Tween t) { s?.Add(t); return s; }

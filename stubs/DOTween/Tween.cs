@@ -25,7 +25,8 @@ namespace DG.Tweening
 
         internal Tween(float duration, Ease ease) { this.duration = duration; this.ease = ease; TweenManager.Add(this); }
 
-        internal virtual object Target => null;
+        internal object target;
+        internal virtual object Target => target;
         internal virtual bool Alive => true;
         internal bool Infinite => loops < 0;
         internal int LoopCount => loops == 0 ? 1 : loops;

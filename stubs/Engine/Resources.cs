@@ -117,7 +117,7 @@ namespace UnityEngine
         internal static void Reset() => s_values = new Dictionary<string, object>();
     }
 
-    public enum RuntimePlatform { Android = 11, LinuxPlayer = 13 }
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
     public static class Application
     {

@@ -112,7 +112,7 @@ namespace UnityEngine
         static Vector3 Norm(Vector3 v) => new Vector3(Norm1(v.x), Norm1(v.y), Norm1(v.z));
     }
 
-    // anchoredPosition is the local x, y; offsets follow from anchoredPosition and sizeDelta (the pivot stays at the centre).
+    // anchoredPosition is the local x, y; offsets follow from anchoredPosition and sizeDelta (as if pivot and anchors were at the centre).
     public sealed class RectTransform : Transform
     {
         Vector2 m_sizeDelta = new Vector2(100, 100);
@@ -130,7 +130,9 @@ namespace UnityEngine
         }
         public Vector3 anchoredPosition3D { get { return m_localPosition; } set { m_localPosition = value; } }
         public Vector2 sizeDelta { get { return m_sizeDelta; } set { m_sizeDelta = value; } }
-        public Vector2 pivot => new Vector2(.5f, .5f);
+        public Vector2 pivot { get; set; } = new Vector2(.5f, .5f);
+        public Vector2 anchorMin { get; set; } = new Vector2(.5f, .5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(.5f, .5f);
         public Vector2 offsetMin
         {
             get { return anchoredPosition - new Vector2(m_sizeDelta.x / 2, m_sizeDelta.y / 2); }
