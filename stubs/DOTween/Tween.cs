@@ -25,8 +25,8 @@ namespace DG.Tweening
 
         internal Tween(float duration, Ease ease) { this.duration = duration; this.ease = ease; TweenManager.Add(this); }
 
+        // what DOKill finds the tween by: the tweened object, or what SetTarget gives
         internal object target;
-        internal virtual object Target => target;
         internal virtual bool Alive => true;
         internal bool Infinite => loops < 0;
         internal int LoopCount => loops == 0 ? 1 : loops;
@@ -115,9 +115,8 @@ namespace DG.Tweening
         internal Action<float> apply;
         internal float frac;
 
-        internal Tweener(UnityEngine.Object target, float duration) : base(duration, Ease.OutQuad) { m_Target = target; }
+        internal Tweener(UnityEngine.Object target, float duration) : base(duration, Ease.OutQuad) { m_Target = target; this.target = target; }
 
-        internal override object Target => m_Target;
         internal override bool Alive => m_Target != null;
         internal override void Begin() => begin?.Invoke();
 
@@ -187,7 +186,7 @@ namespace DG.Tweening
             int n = 0;
             foreach (var t in TweenManager.Snapshot())
             {
-                object tg = t.Target;
+                object tg = t.target;
                 if (t.killed || tg == null) continue;
                 if (ReferenceEquals(tg, target) || (tg is Component c && c != null && ReferenceEquals(c.gameObject, target)))
                 {
