@@ -50,6 +50,6 @@ namespace Bone2D
     {
         [SerializeField] int m_DisplayIndex;
         public int displayIndex { get => m_DisplayIndex; set => m_DisplayIndex = value; }
-        public Color color = new Color(1f, 1f, 1f, 1f);
+        public Color color = Color.white;
     }
 }

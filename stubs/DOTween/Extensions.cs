@@ -33,7 +33,7 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        static Tweener F(UnityEngine.Object target, float duration, Func<float> get, Action<float> set, float end)
+        static Tweener FloatTween(UnityEngine.Object target, float duration, Func<float> get, Action<float> set, float end)
         {
             var tw = new Tweener(target, duration);
             float s = 0f, e = end;
@@ -42,7 +42,7 @@ namespace DG.Tweening
             return tw;
         }
 
-        static Tweener V(UnityEngine.Object target, float duration, Func<Vector3> get, Action<Vector3> set, Vector3 end, Func<Vector3, Vector3, Vector3> fix = null)
+        static Tweener VectorTween(UnityEngine.Object target, float duration, Func<Vector3> get, Action<Vector3> set, Vector3 end, Func<Vector3, Vector3, Vector3> fix = null)
         {
             var tw = new Tweener(target, duration);
             Vector3 s = default, e = end;
@@ -57,26 +57,26 @@ namespace DG.Tweening
 
         // One axis (x when x is true, else y) of a vector value.
         static Tweener Axis(UnityEngine.Object target, float duration, Func<Vector3> get, Action<Vector3> set, bool x, float end) =>
-            F(target, duration, () => x ? get().x : get().y, a => { var v = get(); if (x) v.x = a; else v.y = a; set(v); }, end);
+            FloatTween(target, duration, () => x ? get().x : get().y, a => { var v = get(); if (x) v.x = a; else v.y = a; set(v); }, end);
 
         static Tweener Fade(UnityEngine.Object target, Func<Color> get, Action<Color> set, float end, float duration) =>
-            F(target, duration, () => get().a, a => { var c = get(); c.a = a; set(c); }, end);
+            FloatTween(target, duration, () => get().a, a => { var c = get(); c.a = a; set(c); }, end);
 
         // Transform
         public static Tweener DOMove(this Transform t, Vector3 endValue, float duration, bool snapping = false) =>
-            V(t, duration, () => t.position, v => t.position = v, endValue);
+            VectorTween(t, duration, () => t.position, v => t.position = v, endValue);
         public static Tweener DOMoveX(this Transform t, float endValue, float duration, bool snapping = false) =>
             Axis(t, duration, () => t.position, v => t.position = v, true, endValue);
         public static Tweener DOMoveY(this Transform t, float endValue, float duration, bool snapping = false) =>
             Axis(t, duration, () => t.position, v => t.position = v, false, endValue);
         public static Tweener DOLocalMove(this Transform t, Vector3 endValue, float duration, bool snapping = false) =>
-            V(t, duration, () => t.localPosition, v => t.localPosition = v, endValue);
+            VectorTween(t, duration, () => t.localPosition, v => t.localPosition = v, endValue);
         public static Tweener DOLocalMoveX(this Transform t, float endValue, float duration, bool snapping = false) =>
             Axis(t, duration, () => t.localPosition, v => t.localPosition = v, true, endValue);
         public static Tweener DOLocalMoveY(this Transform t, float endValue, float duration, bool snapping = false) =>
             Axis(t, duration, () => t.localPosition, v => t.localPosition = v, false, endValue);
         public static Tweener DOScale(this Transform t, Vector3 endValue, float duration) =>
-            V(t, duration, () => t.localScale, v => t.localScale = v, endValue);
+            VectorTween(t, duration, () => t.localScale, v => t.localScale = v, endValue);
         public static Tweener DOScale(this Transform t, float endValue, float duration) => t.DOScale(new Vector3(endValue, endValue, endValue), duration);
         public static Tweener DOScaleX(this Transform t, float endValue, float duration) =>
             Axis(t, duration, () => t.localScale, v => t.localScale = v, true, endValue);
@@ -89,16 +89,16 @@ namespace DG.Tweening
             return new Vector3(s.x + d(s.x, e.x), s.y + d(s.y, e.y), s.z + d(s.z, e.z));
         }
         public static Tweener DORotate(this Transform t, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) =>
-            V(t, duration, () => t.eulerAngles, v => t.eulerAngles = v, endValue, (s, e) => Shortest(s, e, mode));
+            VectorTween(t, duration, () => t.eulerAngles, v => t.eulerAngles = v, endValue, (s, e) => Shortest(s, e, mode));
         public static Tweener DOLocalRotate(this Transform t, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) =>
-            V(t, duration, () => t.localEulerAngles, v => t.localEulerAngles = v, endValue, (s, e) => Shortest(s, e, mode));
+            VectorTween(t, duration, () => t.localEulerAngles, v => t.localEulerAngles = v, endValue, (s, e) => Shortest(s, e, mode));
 
         // Moves to endValue while hopping numJumps times, each an arc jumpPower high.
         static Tweener Jump(Transform t, bool local, Vector3 endValue, float jumpPower, int numJumps, float duration)
         {
-            Func<Vector3> get = local ? (Func<Vector3>)(() => t.localPosition) : () => t.position;
-            Action<Vector3> set = local ? (Action<Vector3>)(v => t.localPosition = v) : v => t.position = v;
-            var tw = V(t, duration, get, set, endValue).SetEase(Ease.Linear);
+            Func<Vector3> get = local ? () => t.localPosition : () => t.position;
+            Action<Vector3> set = local ? v => t.localPosition = v : v => t.position = v;
+            var tw = VectorTween(t, duration, get, set, endValue).SetEase(Ease.Linear);
             var move = tw.apply;
             int n = Math.Max(1, numJumps);
             tw.apply = p =>
@@ -122,9 +122,9 @@ namespace DG.Tweening
         public static Tweener DOAnchorPosY(this RectTransform t, float endValue, float duration, bool snapping = false) =>
             Axis(t, duration, () => t.anchoredPosition, v => t.anchoredPosition = v, false, endValue);
         public static Tweener DOAnchorPos3D(this RectTransform t, Vector3 endValue, float duration, bool snapping = false) =>
-            V(t, duration, () => t.anchoredPosition3D, v => t.anchoredPosition3D = v, endValue);
+            VectorTween(t, duration, () => t.anchoredPosition3D, v => t.anchoredPosition3D = v, endValue);
         public static Tweener DOSizeDelta(this RectTransform t, Vector2 endValue, float duration, bool snapping = false) =>
-            V(t, duration, () => t.sizeDelta, v => t.sizeDelta = v, endValue);
+            VectorTween(t, duration, () => t.sizeDelta, v => t.sizeDelta = v, endValue);
 
         // UI and renderers
         public static Tweener DOFade(this Graphic g, float endValue, float duration) => Fade(g, () => g.color, c => g.color = c, endValue, duration);
@@ -154,9 +154,9 @@ namespace DG.Tweening
         }
 
         public static Tweener DOHorizontalNormalizedPos(this ScrollRect t, float endValue, float duration, bool snapping = false) =>
-            F(t, duration, () => t.horizontalNormalizedPosition, x => t.horizontalNormalizedPosition = x, endValue);
+            FloatTween(t, duration, () => t.horizontalNormalizedPosition, x => t.horizontalNormalizedPosition = x, endValue);
         public static Tweener DOVerticalNormalizedPos(this ScrollRect t, float endValue, float duration, bool snapping = false) =>
-            F(t, duration, () => t.verticalNormalizedPosition, y => t.verticalNormalizedPosition = y, endValue);
+            FloatTween(t, duration, () => t.verticalNormalizedPosition, y => t.verticalNormalizedPosition = y, endValue);
 
         public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
     }
