@@ -39,10 +39,10 @@ public class AudioManager : MonoBehaviour
 
     static bool muted { get { return AudioListener.volume <= 0f; } }
 
-    // flag4: stop every other music first
-    public void PlayMusic(string path, float volume = 1f, bool loop = true, bool flag4 = false)
+    // stopOthers: stop every other music first
+    public void PlayMusic(string path, float volume = 1f, bool loop = true, bool stopOthers = false)
     {
-        if (flag4)
+        if (stopOthers)
         {
             foreach (var p in new List<string>(m_music.Keys))
                 if (p != path) StopMusicByPath(p);

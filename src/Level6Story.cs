@@ -212,7 +212,7 @@ public class Level6Story : LevelStoryBase
 				touch.onTouchClick.AddListener(() =>
 				{
 					btnNextSkip.SetActive(false);
-					tz();
+					EndStory();
 					StartCoroutine(DelayCall(1f, delegate
 					{
 						AudioManager.Instance.StopAll();
@@ -253,9 +253,9 @@ public class Level6Story : LevelStoryBase
 			AdsManager.Instance.ShowAds(AdType.Interstitial);
 		}
 		yield return new WaitForSeconds(1f);
-		tz();
+		EndStory();
 	}
-	private void tz()
+	private void EndStory()
 	{
 		base.OnStoryFinish();
 	}

@@ -123,12 +123,10 @@ public class ProgressIndicator : MonoBehaviour
 
     public void setProgress(string key, float percent)
     {
-        float per = 0;
         if (!progressDic.ContainsKey(key))
         {
             return;
         }
-        per = progressDic[key];
         if (m_currentProgressKey != key)
         {
             swithProgress(key, percent);
@@ -192,7 +190,6 @@ public class ProgressIndicator : MonoBehaviour
         {
             return 0;
         }
-        float per = progressDic[key];
-        return per;
+        return progressDic[key];
     }
 }

@@ -143,8 +143,6 @@ public class SoundTimeLinePlayer : MonoBehaviour
             {
                 if (timeTick - _nowData.timeLine > 0.1f)
                 {
-                    var _path = _nowData.filePath;
-
                     var clip = Resources.Load<AudioClip>(_nowData.filePath);
 
                     float length = 0;
@@ -156,7 +154,7 @@ public class SoundTimeLinePlayer : MonoBehaviour
                     }
                     else
                     {
-                        Debug.LogError("can not find sound with path: " + _path);
+                        Debug.LogError("can not find sound with path: " + _nowData.filePath);
                     }
 
                     if (_nowData.text != string.Empty)
