@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 3, 4, 5, 12, 15, 16: home, story, map and finish pages; rate-us and confirm popups.
+// Home, story, map and finish pages; rate-us and confirm popups.
 public class PageTests : GameTest
 {
     HomePageManager home; StoryPageManager story; SummaryDisplayUI sum; MapPageViewController view; MapUIController ui;
@@ -323,7 +323,7 @@ public class PageTests : GameTest
         Answer(c, !yes);
         Player.Run(1f); Assert.True(answer == null && ev == "pause ");
         Player.Run(0.5f); Assert.True(answer == yes && ev == "pause resume" && c == null);
-        Assert.Null((object)AlertPopUpController.instance);
+        Assert.Null(AlertPopUpController.instance);
         Messenger.RemoveListener(Director.EVENT_PAUSE, p);
         Messenger.RemoveListener(Director.EVENT_RESUME, r);
     }
